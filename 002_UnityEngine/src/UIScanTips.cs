@@ -1,0 +1,19 @@
+using UnityEngine;
+
+/// <summary>
+/// Uses UITips behaviour unchanged.
+/// </summary>
+public class UIScanTips : UITips
+{
+    // Start is called before the first frame update
+    void Start()
+    {
+        
+    }
+
+    // Update is called once per frame
+    void Update()
+    {
+        
+    }
+}
