@@ -2,7 +2,6 @@ using System.Diagnostics;
 using System.Runtime.InteropServices;
 using SyneLio;
 using UnityEngine;
-using VLBundle;
 using Debug = SyneLio.ARDebugBAR;
 using Time = SyneLio.ARTime;
 using System.Collections;
@@ -13,6 +12,8 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Networking;
 
+namespace SyneLio
+{
 /**
  * VPAS模块Bundle数据处理工具类
  * @brief 包含VPAS模块主要用到的各种数据，包括数据的传入传出。
@@ -355,4 +356,5 @@ public class VPASBundleDataController : ARSingleton_Des<VPASBundleDataController
         }
     }
     
+}
 }

@@ -65,6 +65,7 @@ public class GameMgr : MonoBehaviour
     /// </summary>
     public int signalIndex = 0;
     public bool runAtWindow;
+    public bool canNavigation;
     //Windows状态下测试
     public Text text;
     //地图纠偏时间

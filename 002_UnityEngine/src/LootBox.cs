@@ -125,3 +125,13 @@ public class LootBox : MonoBehaviour
         }
     }
 }
+
+/// <summary>
+/// How a LootBox opens: tapped, by key press while the player is near, or on contact.
+/// </summary>
+public enum OpeningMethods
+{
+    OpenOnTouch,
+    OpenOnKeyPress,
+    OpenOnContact
+}

@@ -5,6 +5,7 @@ using UnityEngine.EventSystems;
 public class MiniGameController : PropControllerBase
 {
     public float gameDuration;
+    public bool gameSucceed;
     string postHeaderJson;
 
     List<bool> queryCouponStateList = new List<bool>();

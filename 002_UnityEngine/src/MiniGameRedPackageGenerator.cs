@@ -137,6 +137,19 @@ public class MiniGameRedPackageGenerator : MonoBehaviour
         return redPackage;
     }
 
+    /// <summary>
+    /// Clears what a round left: stops dropping, empties the slots and takes back every package.
+    /// </summary>
+    public void Reset()
+    {
+        Stop();
+        m_redPackageList.Clear();
+        foreach (MiniGameRedPackage redPackage in redPackageList)
+        {
+            UnSpawn(redPackage);
+        }
+    }
+
     public void UnSpawn(MiniGameRedPackage redPackage)
     {
         redPackage.gameObject.SetActive(false);

@@ -1,4 +1,3 @@
-using Baidu.Video;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

@@ -134,7 +134,7 @@ public class UIMgr : MonoBehaviour
         Tools.Instance.UnityCancle();
     }
 
-    void OnBtnMiniGameClick()
+    public void OnBtnMiniGameClick()
     {
         StoreMgr.Instance.StoreLost();
         MiniGameMgr.Instance.GameBegin();
@@ -190,6 +190,14 @@ public class UIMgr : MonoBehaviour
                 }
             }
         }
+    }
+
+    /// <summary>
+    /// Shows or hides the main content UI (buttons, signal, panels).
+    /// </summary>
+    public void SetContentUIState(bool state)
+    {
+        m_content.gameObject.SetActive(state);
     }
 
     public void GameUIPause()
@@ -251,7 +259,7 @@ public class UIMgr : MonoBehaviour
         m_UITipsMgr.m_UIScanTips.Hide();
     }
 
-    public void ShowHandScanVideo(string connet,float waitTime)
+    public void ShowHandScanVideo(string connet,float waitTime = 0f)
     {
         // Does nothing if already shown, avoiding stacked coroutines.
         if (!m_HandScanVideo.gameObject.activeSelf)

@@ -13,6 +13,7 @@ public class UINavigation : MonoBehaviour
     private Button btnStopNavigation;
     private GameObject navigationPanel;
     private List<GameObject> m_Buttons = new List<GameObject>();
+    public Transform navigationTarget;
 
     public Sprite[] targetIcons;
     private Button m_BtnNavigation;
@@ -55,8 +56,9 @@ public class UINavigation : MonoBehaviour
     /// <summary>
     /// 停止导航
     /// </summary>
-    void OnBtnStopNavigationClick()
+    public void OnBtnStopNavigationClick()
     {
+        navigationTarget = null;
         if (LinePath.Instance != null)
         {
             LinePath.Instance.StopNavigation();
@@ -103,6 +105,17 @@ public class UINavigation : MonoBehaviour
     {
         // m_BtnNavigation is never assigned in this class, so this needs it set elsewhere first.
         m_BtnNavigation.gameObject.SetActive(state);
+    }
+
+    /// <summary>
+    /// 导航到指定目标
+    /// </summary>
+    public void SetNavigationTarget(Transform target, string targetName)
+    {
+        navigationTarget = target;
+        LinePath.Instance.SetLinePathDestination(target);
+        SetBtnStopNavigationState(true);
+        SetBtnStopNavigationText(targetName);
     }
 
     public void SetNavigationPanelState()

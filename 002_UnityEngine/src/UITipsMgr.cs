@@ -13,6 +13,7 @@ public class UITipsMgr : MonoBehaviour
     public GameObject bg;
 
     UIHandScanVideoTips m_UIHandScanVideoTips;
+    UIDaoShiTextureTips m_UIDaoShiTextureTips;
 
 
     List<UITips> tips = new List<UITips>();
@@ -94,6 +95,21 @@ public class UITipsMgr : MonoBehaviour
         {
             m_UINoCouponTips.Hide(action);
         }
+    }
+
+    /// <summary>
+    /// Shows the guide picture of the given url, taken from Utility.texDic.
+    /// </summary>
+    public void ShowDaoShiTextureTips(string url)
+    {
+        if (m_UIDaoShiTextureTips == null)
+        {
+            m_UIDaoShiTextureTips = transform.Find("UIDaoShiTextureTips").gameObject.AddComponent<UIDaoShiTextureTips>();
+            m_UIDaoShiTextureTips.Init();
+            tips.Add(m_UIDaoShiTextureTips);
+        }
+        m_UIDaoShiTextureTips.gameObject.SetActive(true);
+        m_UIDaoShiTextureTips.Show(url);
     }
 
     public void Setm_HandScanVideoState(bool state)

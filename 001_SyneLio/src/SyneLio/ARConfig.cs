@@ -1,6 +1,5 @@
 using System;
 using SyneLio;
-using Common;
 using UnityEngine;
 namespace SyneLio
 {

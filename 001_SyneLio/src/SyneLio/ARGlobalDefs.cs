@@ -26,6 +26,7 @@ namespace SyneLio
 		/// Off by default, so every method here writes nothing until this is set to true.
 		/// </summary>
 		public static bool IsLog = false;
+		public static bool gIsLog { get { return IsLog; } set { IsLog = value; } }
         public static void Log(object message)
         {
 			if (!IsLog) {
@@ -82,7 +83,8 @@ namespace SyneLio
             ANDROID,
             UNITY_EDITOR,
             UNITY_EDITOR_OSX,
-            UNITY_EDITOR_WIN
+            UNITY_EDITOR_WIN,
+            BAIDU
         }
         /// <summary>
         /// Starts as UNITY_EDITOR, so IsAndroidPlatform is false until the value is assigned.

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using BaiduAR.VPAS.HelloAR;
-using BaiduAR.VPAS.Sample;
 using SyneLio;
 using Unity.Collections;
 using UnityEngine;

@@ -1,0 +1,394 @@
+// Stand-ins for the device side: the Android Java bridge (AndroidJavaClass/Object find C# stand-ins
+// registered by Java class name), camera permission, NavMeshAgent, VideoPlayer, Unity.Collections'
+// NativeArray, and the AR device SDKs (ARFoundation/ARSubsystems, GoogleARCore, HuaweiARUnitySDK,
+// the ARKit option types). AR cameras hand out a grey Y plane of a size the host sets and the pose
+// the host gives them.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.InteropServices;
+
+namespace UnityEngine
+{
+    public struct Pose
+    {
+        public Vector3 position;
+        public Quaternion rotation;
+        public Pose(Vector3 position, Quaternion rotation) { this.position = position; this.rotation = rotation; }
+    }
+
+    public class AndroidJavaException : Exception
+    {
+        public AndroidJavaException(string message) : base(message) { }
+    }
+
+    public delegate void AndroidJavaRunnable();
+
+    /// <summary>
+    /// A Java class as C# code: static members are called on the class stand-in, instance members on
+    /// the object that <see cref="New"/> returns. Unknown members throw as the JNI bridge does.
+    /// </summary>
+    public abstract class JavaStandIn
+    {
+        public virtual JavaStandIn New(object[] args) => throw new AndroidJavaException("java.lang.NoSuchMethodError: no constructor");
+        public virtual object Call(string method, object[] args) => throw new AndroidJavaException("java.lang.NoSuchMethodError: no method " + method);
+        public virtual object CallStatic(string method, object[] args) => throw new AndroidJavaException("java.lang.NoSuchMethodError: no static method " + method);
+        public virtual object GetStatic(string field) => throw new AndroidJavaException("java.lang.NoSuchFieldError: no static field " + field);
+    }
+
+    /// <summary>Java classes the running app has, by full class name.</summary>
+    public static class AndroidJavaRegistry
+    {
+        static readonly Dictionary<string, JavaStandIn> classes = new Dictionary<string, JavaStandIn>();
+        public static void Register(string className, JavaStandIn standIn) { lock (classes) classes[className] = standIn; }
+        public static void Clear() { lock (classes) classes.Clear(); }
+        internal static JavaStandIn Find(string className)
+        {
+            lock (classes)
+                if (classes.TryGetValue(className, out var s)) return s;
+            throw new AndroidJavaException("java.lang.ClassNotFoundException: " + className);
+        }
+    }
+
+    public class AndroidJavaObject : IDisposable
+    {
+        internal JavaStandIn instance;
+        internal AndroidJavaObject() { }
+        internal AndroidJavaObject(JavaStandIn instance) { this.instance = instance; }
+        public AndroidJavaObject(string className, params object[] args)
+        {
+            instance = AndroidJavaRegistry.Find(className).New(Unwrap(args));
+        }
+
+        public void Call(string methodName, params object[] args) => instance.Call(methodName, Unwrap(args));
+        public T Call<T>(string methodName, params object[] args) => Convert<T>(instance.Call(methodName, Unwrap(args)));
+        public virtual T CallStatic<T>(string methodName, params object[] args) => throw new AndroidJavaException("java.lang.NoSuchMethodError: " + methodName);
+        public virtual T GetStatic<T>(string fieldName) => throw new AndroidJavaException("java.lang.NoSuchFieldError: " + fieldName);
+        /// <summary>The C# stand-in behind this Java object.</summary>
+        public JavaStandIn StandIn => instance;
+        public void Dispose() { }
+
+        internal static object[] Unwrap(object[] args) =>
+            (args ?? new object[0]).Select(a => a is AndroidJavaObject o ? o.instance : a).ToArray();
+        internal static T Convert<T>(object r)
+        {
+            if (r == null) return default;
+            if (typeof(T) == typeof(AndroidJavaObject)) return (T)(object)(r is JavaStandIn s ? new AndroidJavaObject(s) : (AndroidJavaObject)r);
+            return (T)r;
+        }
+    }
+
+    public class AndroidJavaClass : AndroidJavaObject
+    {
+        readonly JavaStandIn cls;
+        public AndroidJavaClass(string className) { cls = AndroidJavaRegistry.Find(className); instance = cls; }
+        public override T CallStatic<T>(string methodName, params object[] args) => Convert<T>(cls.CallStatic(methodName, Unwrap(args)));
+        public void CallStatic(string methodName, params object[] args) => cls.CallStatic(methodName, Unwrap(args));
+        public override T GetStatic<T>(string fieldName) => Convert<T>(cls.GetStatic(fieldName));
+    }
+}
+
+namespace UnityEngine.Android
+{
+    public static class Permission
+    {
+        public const string Camera = "android.permission.CAMERA";
+        /// <summary>Permissions the user has granted on this device; the host sets them.</summary>
+        public static readonly HashSet<string> Granted = new HashSet<string>();
+        public static bool HasUserAuthorizedPermission(string permission) => Granted.Contains(permission);
+    }
+}
+
+namespace UnityEngine.AI
+{
+    public class NavMeshPath
+    {
+        public Vector3[] corners { get; internal set; } = new Vector3[0];
+    }
+
+    /// <summary>Straight-line paths: the corners run from the agent to its destination, and the
+    /// agent moves along them at its speed each frame.</summary>
+    public class NavMeshAgent : Behaviour
+    {
+        public float speed = 3.5f;
+        public float stoppingDistance;
+        public bool isStopped;
+        Vector3 dest;
+        bool hasDest;
+        readonly NavMeshPath current = new NavMeshPath();
+
+        static NavMeshAgent() { PlayerLoop.FixedStep += MoveAll; }
+
+        public Vector3 destination { get => hasDest ? dest : transform.position; set => SetDestination(value); }
+        public bool hasPath => hasDest && isActiveAndEnabled;
+        public NavMeshPath path
+        {
+            get
+            {
+                current.corners = hasPath ? new[] { transform.position, dest } : new Vector3[0];
+                return current;
+            }
+        }
+        public float remainingDistance => hasPath ? Vector3.Distance(transform.position, dest) : 0f;
+
+        public bool SetDestination(Vector3 target)
+        {
+            if (!isActiveAndEnabled) { Debug.LogError("\"SetDestination\" can only be called on an active agent that has been placed on a NavMesh."); return false; }
+            dest = target; hasDest = true;
+            return true;
+        }
+        public void ResetPath() { hasDest = false; }
+
+        void OnDisable() { hasDest = false; }
+
+        static void MoveAll()
+        {
+            foreach (var a in Object.FindObjectsOfType<NavMeshAgent>())
+            {
+                if (!a.hasPath || a.isStopped) continue;
+                a.transform.position = Vector3.MoveTowards(a.transform.position, a.dest, a.speed * Time.deltaTime);
+            }
+        }
+    }
+}
+
+namespace UnityEngine.Video
+{
+    public class VideoPlayer : Behaviour
+    {
+        public string url;
+        public bool isPlaying { get; private set; }
+        public void Play() { isPlaying = true; }
+        public void Stop() { isPlaying = false; }
+        public void Pause() { isPlaying = false; }
+    }
+}
+
+namespace UnityEngine.Playables
+{
+    /// <summary>Named by the video mock's using list; nothing in it is called.</summary>
+    internal sealed class PlayableDirector { }
+}
+
+namespace Unity.Collections
+{
+    public enum Allocator { Invalid = 0, None = 1, Temp = 2, TempJob = 3, Persistent = 4 }
+
+    public struct NativeArray<T> : IDisposable, IEnumerable<T> where T : struct
+    {
+        readonly T[] items;
+        public NativeArray(T[] array, Allocator allocator) { items = (T[])array.Clone(); }
+        public int Length => items?.Length ?? 0;
+        public T this[int index] { get => items[index]; set => items[index] = value; }
+        public void Dispose() { }
+        public IEnumerator<T> GetEnumerator() => ((IEnumerable<T>)(items ?? new T[0])).GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+}
+
+namespace UnityEngine.XR.ARSubsystems
+{
+    using Unity.Collections;
+
+    public struct XRCameraConfiguration
+    {
+        public int width { get; set; }
+        public int height { get; set; }
+        public XRCameraConfiguration(int width, int height) { this.width = width; this.height = height; }
+        public override string ToString() => width + "x" + height;
+    }
+
+    public struct XRCameraIntrinsics
+    {
+        public Vector2 focalLength { get; set; }
+        public Vector2 principalPoint { get; set; }
+        public Vector2Int resolution { get; set; }
+    }
+
+    /// <summary>A grey single-channel image of the configured size.</summary>
+    public struct XRCpuImage : IDisposable
+    {
+        public enum Transformation { None = 0, MirrorX = 1, MirrorY = 2 }
+        public struct ConversionParams
+        {
+            public TextureFormat outputFormat;
+            public Transformation transformation;
+            public ConversionParams(XRCpuImage image, TextureFormat format, Transformation transformation) { outputFormat = format; this.transformation = transformation; }
+        }
+        public int width { get; internal set; }
+        public int height { get; internal set; }
+        public bool valid { get; internal set; }
+        internal byte grey;
+        public void Convert(ConversionParams conversionParams, IntPtr destinationBuffer, int bufferLength)
+        {
+            var plane = Enumerable.Repeat(grey, Math.Min(bufferLength, width * height)).ToArray();
+            Marshal.Copy(plane, 0, destinationBuffer, plane.Length);
+        }
+        public void Dispose() { valid = false; }
+    }
+
+    public class XRCameraSubsystem
+    {
+        /// <summary>What the device offers; the host sets it.</summary>
+        public List<XRCameraConfiguration> Configurations = new List<XRCameraConfiguration>();
+        public XRCameraConfiguration? currentConfiguration { get; set; }
+        public byte Grey = 128;
+        public NativeArray<XRCameraConfiguration> GetConfigurations(Allocator allocator) => new NativeArray<XRCameraConfiguration>(Configurations.ToArray(), allocator);
+        public bool TryAcquireLatestCpuImage(out XRCpuImage cpuImage)
+        {
+            var c = currentConfiguration ?? Configurations.FirstOrDefault();
+            cpuImage = new XRCpuImage { width = c.width, height = c.height, valid = c.width > 0, grey = Grey };
+            return cpuImage.valid;
+        }
+    }
+}
+
+namespace UnityEngine.XR.ARFoundation
+{
+    using UnityEngine.XR.ARSubsystems;
+
+    public enum ARSessionState { None = 0, Unsupported, CheckingAvailability, NeedsInstall, Installing, Ready, SessionInitializing, SessionTracking }
+
+    public struct ARSessionStateChangedEventArgs
+    {
+        public ARSessionState state { get; }
+        public ARSessionStateChangedEventArgs(ARSessionState state) { this.state = state; }
+    }
+
+    public class ARSession : Behaviour
+    {
+        static ARSessionState current = ARSessionState.None;
+        public static event Action<ARSessionStateChangedEventArgs> stateChanged;
+        public static ARSessionState state
+        {
+            get => current;
+            set { if (current == value) return; current = value; stateChanged?.Invoke(new ARSessionStateChangedEventArgs(value)); }
+        }
+    }
+
+    public class ARCameraManager : Behaviour
+    {
+        public XRCameraSubsystem subsystem { get; } = new XRCameraSubsystem();
+        /// <summary>Intrinsics per configured size; the host sets them.</summary>
+        public Func<XRCameraConfiguration, XRCameraIntrinsics> Intrinsics;
+        public bool TryGetIntrinsics(out XRCameraIntrinsics cameraIntrinsics)
+        {
+            var c = subsystem.currentConfiguration ?? subsystem.Configurations.FirstOrDefault();
+            cameraIntrinsics = Intrinsics != null ? Intrinsics(c) : default;
+            return Intrinsics != null;
+        }
+    }
+}
+
+namespace GoogleARCore
+{
+    using UnityEngine;
+
+    public enum SessionStatus { None = 0, Initializing = 1, Tracking = 100, LostTracking = 101, NotTracking = 102, FatalError = 200, ErrorApkNotAvailable = 201, ErrorPermissionNotGranted = 202 }
+
+    public static class Session
+    {
+        public static SessionStatus Status { get; set; } = SessionStatus.Tracking;
+    }
+
+    public struct CameraConfig
+    {
+        public Vector2 ImageSize { get; set; }
+        public Vector2 TextureSize { get; set; }
+    }
+
+    public class ARCoreSession : Behaviour
+    {
+        public delegate int OnChooseCameraConfigurationDelegate(List<CameraConfig> supportedConfigurations);
+        public OnChooseCameraConfigurationDelegate ChooseCallback { get; private set; }
+        public void RegisterChooseCameraConfigurationCallback(OnChooseCameraConfigurationDelegate onChooseCameraConfiguration) { ChooseCallback = onChooseCameraConfiguration; }
+    }
+
+    /// <summary>A grey Y plane, allocated for each acquisition and freed on Dispose.</summary>
+    public struct CameraImageBytes : IDisposable
+    {
+        public bool IsAvailable { get; internal set; }
+        public int Width { get; internal set; }
+        public int Height { get; internal set; }
+        public IntPtr Y { get; internal set; }
+        public void Dispose() { }
+    }
+
+    public class CameraImage
+    {
+        public int Width = 1280, Height = 720;
+        public bool Available = true;
+        public byte Grey = 128;
+        public CameraImageBytes AcquireCameraImageBytes()
+        {
+            if (!Available) return new CameraImageBytes();
+            IntPtr y = Marshal.AllocHGlobal(Width * Height);
+            Marshal.Copy(Enumerable.Repeat(Grey, Width * Height).ToArray(), 0, y, Width * Height);
+            return new CameraImageBytes { IsAvailable = true, Width = Width, Height = Height, Y = y };
+        }
+    }
+
+    public static class Frame
+    {
+        public static CameraImage CameraImage { get; } = new CameraImage();
+    }
+}
+
+namespace HuaweiARUnitySDK
+{
+    using UnityEngine;
+
+    public class ARTrackable
+    {
+        public enum TrackingState { TRACKING = 0, PAUSED = 1, STOPPED = 2 }
+    }
+
+    public struct ARCameraIntrinsics
+    {
+        public Vector2 ARFocalLength { get; set; }
+        public Vector2 ARPrincipalPoint { get; set; }
+        public Vector2Int ARImageDimensions { get; set; }
+    }
+
+    public class ARCameraImageBytes : IDisposable
+    {
+        public bool IsAvailable { get; internal set; }
+        public int Width { get; internal set; }
+        public int Height { get; internal set; }
+        public IntPtr Y { get; internal set; }
+        public void Dispose() { }
+    }
+
+    /// <summary>The device frame; the host sets its state, intrinsics, preview size and pose.</summary>
+    public static class ARFrame
+    {
+        public static bool TextureReady = true;
+        public static ARCameraIntrinsics ImageIntrinsics { get; set; }
+        public static int PreviewWidth = 1440, PreviewHeight = 1080;
+        public static ARTrackable.TrackingState State = ARTrackable.TrackingState.TRACKING;
+        public static Pose CameraPose = new Pose(Vector3.zero, Quaternion.identity);
+        public static byte Grey = 128;
+
+        public static bool TextureIsAvailable() => TextureReady;
+        public static ARTrackable.TrackingState GetTrackingState() => State;
+        public static Pose GetPose() => CameraPose;
+        public static ARCameraImageBytes AcquirPreviewImageBytes()
+        {
+            if (PreviewWidth <= 0 || PreviewHeight <= 0) return new ARCameraImageBytes();
+            IntPtr y = Marshal.AllocHGlobal(PreviewWidth * PreviewHeight);
+            Marshal.Copy(Enumerable.Repeat(Grey, PreviewWidth * PreviewHeight).ToArray(), 0, y, PreviewWidth * PreviewHeight);
+            return new ARCameraImageBytes { IsAvailable = true, Width = PreviewWidth, Height = PreviewHeight, Y = y };
+        }
+    }
+}
+
+namespace UnityEngine.XR.iOS
+{
+    // ARKit options named by the video mock's inspector fields; plain stand-ins.
+    public enum UnityARPlaneDetection { None = 0, Horizontal = 1, Vertical = 2, HorizontalAndVertical = 3 }
+    public enum UnityARAlignment { UnityARAlignmentGravity, UnityARAlignmentGravityAndHeading, UnityARAlignmentCamera }
+    public enum UnityAREnvironmentTexturing { UnityAREnvironmentTexturingNone, UnityAREnvironmentTexturingManual, UnityAREnvironmentTexturingAutomatic }
+    public class ARReferenceImagesSet : Object { }
+    public class ARReferenceObjectsSetAsset : Object { }
+}
