@@ -8,6 +8,7 @@ public class BuildTests : SceneTest
     [Fact]
     public void ProjectMatrixOfTheDefaultIntrinsics()
     {
+        GlobalDataBundles.CameraIntrinsics = new float[] { 1200, 0, 640, 0, 1200, 360, 0, 0, 1 };
         Matrix4x4 m = GlobalDataBundles.GetProjectMatrix();
         Assert.Equal(1.875f, m.m00, 4);
         Assert.Equal(3.3333f, m.m11, 3);

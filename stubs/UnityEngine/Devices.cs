@@ -37,16 +37,23 @@ namespace UnityEngine
         public virtual object GetStatic(string field) => throw new AndroidJavaException("java.lang.NoSuchFieldError: no static field " + field);
     }
 
-    /// <summary>Java classes the running app has, by full class name.</summary>
+    /// <summary>Java classes the running app has, by full class name; a name registered as
+    /// "*suffix" stands for every class whose name ends so.</summary>
     public static class AndroidJavaRegistry
     {
         static readonly Dictionary<string, JavaStandIn> classes = new Dictionary<string, JavaStandIn>();
+        static AndroidJavaRegistry() { AndroidStandIns.RegisterDefaults(); }
         public static void Register(string className, JavaStandIn standIn) { lock (classes) classes[className] = standIn; }
-        public static void Clear() { lock (classes) classes.Clear(); }
+        /// <summary>Back to the classes of a device with the SDK's plug-in.</summary>
+        public static void Reset() { lock (classes) classes.Clear(); AndroidStandIns.RegisterDefaults(); }
         internal static JavaStandIn Find(string className)
         {
             lock (classes)
+            {
                 if (classes.TryGetValue(className, out var s)) return s;
+                var match = classes.FirstOrDefault(c => c.Key.StartsWith("*") && className.EndsWith(c.Key.Substring(1)));
+                if (match.Value != null) return match.Value;
+            }
             throw new AndroidJavaException("java.lang.ClassNotFoundException: " + className);
         }
     }
@@ -54,20 +61,25 @@ namespace UnityEngine
     public class AndroidJavaObject : IDisposable
     {
         internal JavaStandIn instance;
+        internal JavaStandIn cls;
         internal AndroidJavaObject() { }
         internal AndroidJavaObject(JavaStandIn instance) { this.instance = instance; }
         public AndroidJavaObject(string className, params object[] args)
         {
-            instance = AndroidJavaRegistry.Find(className).New(Unwrap(args));
+            cls = AndroidJavaRegistry.Find(className);
+            instance = cls.New(Unwrap(args));
         }
 
         public void Call(string methodName, params object[] args) => instance.Call(methodName, Unwrap(args));
         public T Call<T>(string methodName, params object[] args) => Convert<T>(instance.Call(methodName, Unwrap(args)));
-        public virtual T CallStatic<T>(string methodName, params object[] args) => throw new AndroidJavaException("java.lang.NoSuchMethodError: " + methodName);
-        public virtual T GetStatic<T>(string fieldName) => throw new AndroidJavaException("java.lang.NoSuchFieldError: " + fieldName);
+        public T CallStatic<T>(string methodName, params object[] args) => Convert<T>(Class(methodName).CallStatic(methodName, Unwrap(args)));
+        public void CallStatic(string methodName, params object[] args) => Class(methodName).CallStatic(methodName, Unwrap(args));
+        public T GetStatic<T>(string fieldName) => Convert<T>(Class(fieldName).GetStatic(fieldName));
         /// <summary>The C# stand-in behind this Java object.</summary>
         public JavaStandIn StandIn => instance;
         public void Dispose() { }
+
+        JavaStandIn Class(string member) => cls ?? throw new AndroidJavaException("java.lang.NoSuchMethodError: " + member);
 
         internal static object[] Unwrap(object[] args) =>
             (args ?? new object[0]).Select(a => a is AndroidJavaObject o ? o.instance : a).ToArray();
@@ -81,11 +93,7 @@ namespace UnityEngine
 
     public class AndroidJavaClass : AndroidJavaObject
     {
-        readonly JavaStandIn cls;
         public AndroidJavaClass(string className) { cls = AndroidJavaRegistry.Find(className); instance = cls; }
-        public override T CallStatic<T>(string methodName, params object[] args) => Convert<T>(cls.CallStatic(methodName, Unwrap(args)));
-        public void CallStatic(string methodName, params object[] args) => cls.CallStatic(methodName, Unwrap(args));
-        public override T GetStatic<T>(string fieldName) => Convert<T>(cls.GetStatic(fieldName));
     }
 }
 

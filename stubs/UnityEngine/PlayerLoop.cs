@@ -121,18 +121,19 @@ namespace UnityEngine
         internal static event Action FixedStep;
 
         /// <summary>Runs <paramref name="count"/> frames of <paramref name="frameLength"/> seconds.</summary>
-        public static void RunFrames(int count, float frameLength = 1f / 30f)
+        /// <summary>With realTime each frame also lasts frameLength on the clock, for threads that sleep.</summary>
+        public static void RunFrames(int count, float frameLength = 1f / 30f, bool realTime = false)
         {
-            for (int i = 0; i < count; i++) Frame(frameLength);
+            for (int i = 0; i < count; i++) Frame(frameLength, realTime);
         }
 
         /// <summary>Runs frames until the condition holds or the frame budget is spent; true if it held.</summary>
-        public static bool RunUntil(Func<bool> condition, int maxFrames = 3000, float frameLength = 1f / 30f)
+        public static bool RunUntil(Func<bool> condition, int maxFrames = 3000, float frameLength = 1f / 30f, bool realTime = false)
         {
             for (int i = 0; i < maxFrames; i++)
             {
                 if (condition()) return true;
-                Frame(frameLength);
+                Frame(frameLength, realTime);
             }
             return condition();
         }
@@ -150,10 +151,12 @@ namespace UnityEngine
             Time.time = 0; Time.frameCount = 0;
             Application.ResetEvents();
             Input.ResetState();
+            AndroidJavaRegistry.Reset();
         }
 
-        static void Frame(float dt)
+        static void Frame(float dt, bool realTime)
         {
+            if (realTime) System.Threading.Thread.Sleep((int)(dt * 1000));
             Time.deltaTime = dt;
             Time.time += dt;
             Time.frameCount++;

@@ -66,6 +66,10 @@ namespace SyneLio
             GameObject plane = GameObject.Find("BackgroundPlane");
             Renderer planeRenderer = plane != null ? plane.GetComponent<Renderer>() : null;
             backgroundPlaneMaterial = planeRenderer != null ? planeRenderer.material : new Material();
+            if (ARGlobalDefs.IsAndroidPlatform())
+            {
+                ARSingleton_Des<AndroidPlugins>.Instance.InitAndroidPlugin();
+            }
         }
 
         public virtual void StartVPAS()
@@ -83,9 +87,22 @@ namespace SyneLio
             ARDebugBAR.Log("InitBaiduVPAS video = " + videoPath);
         }
 
+        /// <summary>Ends the session on the server.</summary>
         public virtual void DestroyVPAS()
         {
+            if (!GlobalDataBundles.IfCreateSessionSuccess) return;
             GlobalDataBundles.IfCreateSessionSuccess = false;
+            UnityWebRequest request = new UnityWebRequest(GlobalDataBundles.VpasDestroySessionUrl, "POST");
+            request.uploadHandler = new UploadHandlerRaw(Encoding.UTF8.GetBytes(ARConfigKey.AR_VPS_SESSION_ID + "=" + Uri.EscapeDataString(GlobalDataBundles.SESSIONID)));
+            request.downloadHandler = new DownloadHandlerBuffer();
+            request.SetRequestHeader("Content-Type", "application/x-www-form-urlencoded");
+            new GameObject().AddComponent<HttpTaskUtility>().StartCoroutine(Send(request));
+        }
+
+        private static IEnumerator Send(UnityWebRequest request)
+        {
+            yield return request.SendWebRequest();
+            ARDebugBAR.Log("destroy session: " + request.downloadHandler.text);
         }
 
         public virtual void TrackFrame()
