@@ -15,7 +15,7 @@ public abstract class SdkTest : SceneTest
     [DllImport("vpasplugin")] static extern void standin_reset();
     [DllImport("vpasplugin")] protected static extern void standin_set_device_pose(float[] pose);
 
-    protected SdkTest()
+    protected SdkTest(bool cameras = true)
     {
         Server.Reset();
         standin_reset();
@@ -35,6 +35,7 @@ public abstract class SdkTest : SceneTest
         config.AppID = config.UserKey = config.SecretKey = config.ArMapKey = config.ResourceId = config.ProjectId = null;
         ARDebugBAR.IsLog = false;
         ARGlobalDefs.platform = ARGlobalDefs.PLATFORM.UNITY_EDITOR;
+        if (!cameras) return;
         var camera = Make<Camera>("Main Camera");
         camera.tag = "MainCamera";
         Make<Camera>("ARContentCamera");

@@ -16,6 +16,8 @@ public class Tools : MonoBehaviour
     
     public Dictionary<string, GameObject> propDic = new Dictionary<string, GameObject>();
     [HideInInspector] public ModleMapMgr modleMapMgr;
+    //Windows状态下的平台接口地址
+    public string windowHost = "http://192.168.1.119:17101";
 
 
     void Awake()
@@ -431,9 +433,9 @@ public class Tools : MonoBehaviour
     {
         if (GameMgr.Instance.runAtWindow)
         {
-            // Fixed LAN host used only when running in the editor window; on device the host and
-            // port come from GameMgr and the config.
-            url = "http://192.168.1.119:17101" + url;
+            // The inspector's host is used only when running in the editor window; on device the host
+            // and port come from GameMgr and the config.
+            url = windowHost + url;
         }
         else
         {

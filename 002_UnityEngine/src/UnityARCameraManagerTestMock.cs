@@ -53,6 +53,7 @@ public class UnityARCameraManagerTestMock : MonoBehaviour, IVideoDecodeEventHand
     [TextArea(3, 3)] public string resourceId;
     [TextArea(3, 3)] public string projectId;
     public GameObject arContent;
+    public string serverHost = "http://203.0.113.10:";
 
 
 
@@ -81,7 +82,7 @@ public class UnityARCameraManagerTestMock : MonoBehaviour, IVideoDecodeEventHand
     {
         ARDebugBAR.IsLog = false;
         arContent.SetActive(false);
-        ARSingleton_Des<VPASControllerInterface>.Instance.SetVpasServerData("http://203.0.113.10:", "8999/vpas/resourcepoiid", "8000/ar-vps-ui/trackframe","8000/ar-vps-ui/createsession","8000/ar-vps-ui/sessiondestory");
+        ARSingleton_Des<VPASControllerInterface>.Instance.SetVpasServerData(serverHost, "8999/vpas/resourcepoiid", "8000/ar-vps-ui/trackframe","8000/ar-vps-ui/createsession","8000/ar-vps-ui/sessiondestory");
         ARSingleton_Des<VPASControllerInterface>.Instance.InitBaiduVPAS(videoFilePath);
         
         Application.targetFrameRate = 60;

@@ -32,6 +32,9 @@ public class Utility : MonoBehaviour
     //模型地图管理器
     public ModleMapMgr modleMapMgr;
 
+    //Windows状态下的平台接口地址
+    public string windowHost = "http://17101-test1.galnedex.example:17101";
+
     #region 开始环境相关流程
     //单例
     private void Awake()
@@ -383,7 +386,7 @@ public class Utility : MonoBehaviour
     {
         if (GameMgr.Instance.runAtWindow && !url.Contains("http:"))
         {
-            url = "http://17101-test1.galnedex.example:17101" + url;
+            url = windowHost + url;
         }
         else
         {

@@ -313,7 +313,7 @@ namespace GoogleARCore
         public void RegisterChooseCameraConfigurationCallback(OnChooseCameraConfigurationDelegate onChooseCameraConfiguration) { ChooseCallback = onChooseCameraConfiguration; }
     }
 
-    /// <summary>A grey Y plane, allocated for each acquisition and freed on Dispose.</summary>
+    /// <summary>The camera's grey Y plane; the camera owns the buffer, as ARCore does.</summary>
     public struct CameraImageBytes : IDisposable
     {
         public bool IsAvailable { get; internal set; }
@@ -328,18 +328,20 @@ namespace GoogleARCore
         public int Width = 1280, Height = 720;
         public bool Available = true;
         public byte Grey = 128;
+        IntPtr buffer;
+        int bufferSize;
         public CameraImageBytes AcquireCameraImageBytes()
         {
             if (!Available) return new CameraImageBytes();
-            IntPtr y = Marshal.AllocHGlobal(Width * Height);
-            Marshal.Copy(Enumerable.Repeat(Grey, Width * Height).ToArray(), 0, y, Width * Height);
-            return new CameraImageBytes { IsAvailable = true, Width = Width, Height = Height, Y = y };
+            if (bufferSize != Width * Height) { buffer = Marshal.AllocHGlobal(Width * Height); bufferSize = Width * Height; }
+            Marshal.Copy(Enumerable.Repeat(Grey, Width * Height).ToArray(), 0, buffer, Width * Height);
+            return new CameraImageBytes { IsAvailable = true, Width = Width, Height = Height, Y = buffer };
         }
     }
 
     public static class Frame
     {
-        public static CameraImage CameraImage { get; } = new CameraImage();
+        public static CameraImage CameraImage { get; set; } = new CameraImage();
     }
 }
 
@@ -381,12 +383,15 @@ namespace HuaweiARUnitySDK
         public static bool TextureIsAvailable() => TextureReady;
         public static ARTrackable.TrackingState GetTrackingState() => State;
         public static Pose GetPose() => CameraPose;
+        static IntPtr buffer;
+        static int bufferSize;
+        /// <summary>The preview's grey Y plane, in a buffer the device owns.</summary>
         public static ARCameraImageBytes AcquirPreviewImageBytes()
         {
             if (PreviewWidth <= 0 || PreviewHeight <= 0) return new ARCameraImageBytes();
-            IntPtr y = Marshal.AllocHGlobal(PreviewWidth * PreviewHeight);
-            Marshal.Copy(Enumerable.Repeat(Grey, PreviewWidth * PreviewHeight).ToArray(), 0, y, PreviewWidth * PreviewHeight);
-            return new ARCameraImageBytes { IsAvailable = true, Width = PreviewWidth, Height = PreviewHeight, Y = y };
+            if (bufferSize != PreviewWidth * PreviewHeight) { buffer = Marshal.AllocHGlobal(PreviewWidth * PreviewHeight); bufferSize = PreviewWidth * PreviewHeight; }
+            Marshal.Copy(Enumerable.Repeat(Grey, bufferSize).ToArray(), 0, buffer, bufferSize);
+            return new ARCameraImageBytes { IsAvailable = true, Width = PreviewWidth, Height = PreviewHeight, Y = buffer };
         }
     }
 }

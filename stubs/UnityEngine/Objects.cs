@@ -218,6 +218,7 @@ namespace UnityEngine
         {
             var map = new Dictionary<object, object>();
             GameObject copy = CopyTree(this, map);
+            copy.name = name + "(Clone)";
             foreach (var pair in map.ToList())
                 if (pair.Key is Component src) Reflect.CopyFields(src, (Component)pair.Value, map);
             var t = copy.transform;

@@ -142,6 +142,15 @@ namespace UnityEngine
         public static void ApplicationPause(bool pause) => Broadcast("OnApplicationPause", pause);
         public static void ApplicationQuit() => Broadcast("OnApplicationQuit");
 
+        /// <summary>What Unity does at quit: OnApplicationQuit, then every object is destroyed with its messages.</summary>
+        public static void Quit()
+        {
+            ApplicationQuit();
+            var roots = GameObject.all.Where(o => o.transform.parent == null && !o.isPrefab).ToList();
+            foreach (var g in roots) Deactivate(g);
+            foreach (var g in roots) DestroyNow(g);
+        }
+
         /// <summary>Unloads the scene: every object is dropped without messages and time restarts.</summary>
         public static void Reset()
         {
@@ -152,6 +161,7 @@ namespace UnityEngine
             Application.ResetEvents();
             Input.ResetState();
             AndroidJavaRegistry.Reset();
+            GoogleARCore.Frame.CameraImage = new GoogleARCore.CameraImage();
         }
 
         static void Frame(float dt, bool realTime)
@@ -264,8 +274,8 @@ namespace UnityEngine
             if (!obj) return;
             if (obj is GameObject go)
             {
-                foreach (var child in go.transform.children.ToList()) DestroyNow(child.gameObject);
                 foreach (var c in go.components.ToList()) DestroyComponent(c);
+                foreach (var child in go.transform.children.ToList()) DestroyNow(child.gameObject);
                 go.destroyed = true;
                 go.transform.parentT?.children.Remove(go.transform);
                 GameObject.all.Remove(go);

@@ -45,7 +45,7 @@ namespace UnityEngine
         {
             if (!unityLogger.IsLogTypeAllowed(type)) return;
             string text = message == null ? "Null" : message.ToString();
-            if (WriteToConsole) Console.WriteLine("[" + type + "] " + text);
+            if (WriteToConsole) Console.WriteLine("[" + type + "] " + text + (type == LogType.Exception ? "\n" + trace : ""));
             Application.Raise(text, trace ?? Environment.StackTrace, type);
         }
     }

@@ -23,7 +23,7 @@ namespace StandInServers
             {
                 string file = Path.Combine(DataFolder, "files", Path.GetFileName(path));
                 if (!File.Exists(file)) return Reply.NotFound();
-                return Reply.Bytes(Encoding.UTF8.GetBytes(File.ReadAllText(file).Replace("{base}", baseUrl)));
+                return Reply.Bytes(file.EndsWith(".json") ? Encoding.UTF8.GetBytes(File.ReadAllText(file).Replace("{base}", baseUrl)) : File.ReadAllBytes(file));
             }
             JObject req = body.Length > 0 ? JObject.Parse(Encoding.UTF8.GetString(body)) : new JObject();
             JObject r = req["request"] as JObject ?? new JObject();

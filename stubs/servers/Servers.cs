@@ -77,7 +77,7 @@ namespace StandInServers
                 using (var ms = new MemoryStream()) { ctx.Request.InputStream.CopyTo(ms); body = ms.ToArray(); }
                 string path = ctx.Request.Url.AbsolutePath;
                 lock (gate) Requests.Add(ctx.Request.HttpMethod + " " + path);
-                Reply reply = path.StartsWith("/wireless/") || path.StartsWith("/files/")
+                Reply reply = path.StartsWith("/wireless/") || path.StartsWith("/ar/") || path.StartsWith("/files/")
                     ? Platform(path, body)
                     : Positioning(path.Substring(path.LastIndexOf('/') + 1), ctx.Request.Url.Query, body);
                 ctx.Response.StatusCode = reply.Status;

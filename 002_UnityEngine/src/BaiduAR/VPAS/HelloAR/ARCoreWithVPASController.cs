@@ -32,6 +32,7 @@ namespace BaiduAR.VPAS.HelloAR
         [Space(10)]
         [TextArea(3,3)] public string resourceId;
         [TextArea(3, 3)] public string projectId;
+        public string serverHost = "http://203.0.113.10:";
 
         private float FPSTime;
         private int FPSCount;
@@ -111,8 +112,6 @@ namespace BaiduAR.VPAS.HelloAR
             string getLocationService = "8000/ar-vps-ui/getlocation";
             string trackFrameService = "8000/ar-vps-ui/trackframe";
             string destroyLocateSessionService = "8000/ar-vps-ui/destroylocatesession";
-
-            string serverHost = "http://203.0.113.10:";
 
             // Each service path starts with its port number, to follow serverHost, which ends in a
             // colon. These are set before InitBaiduVPAS.

@@ -17,6 +17,7 @@ namespace BaiduAR.VPAS.HelloAR
         public GameObject ARContentDefault;
         public Text FPSText;
         public Text CameraPosText;
+        public string serverHost = "https://dusee.baidu.com/";
         private ARCameraImageBytes mImage;
         private float[] mCurrentVIOPoseArray = new float[12];
         private Matrix4x4 mInvertZM = Matrix4x4.TRS(Vector3.zero, Quaternion.identity, new Vector3(1, 1, -1));
@@ -46,7 +47,7 @@ namespace BaiduAR.VPAS.HelloAR
             ARDebugBAR.gIsLog = true;
             Screen.sleepTimeout = SleepTimeout.NeverSleep;
             ARSingleton<VPASControllerInterface>.Instance.RegisterVPASTrackEventHandler(new VPASTrackEventHandler(OnVPASTrackSuccess, OnVPASTrackFailed));
-            ARSingleton<VPASControllerInterface>.Instance.SetVpasServerDataForOpenMap("https://dusee.baidu.com/", "ar-vps-ui/createsession_poi_map", "ar-vps-ui/trackframe", "ar-vps-ui/sessiondestroy");
+            ARSingleton<VPASControllerInterface>.Instance.SetVpasServerDataForOpenMap(serverHost, "ar-vps-ui/createsession_poi_map", "ar-vps-ui/trackframe", "ar-vps-ui/sessiondestroy");
             StartCoroutine(GetIntrinsics());
             RefreshBtn();
         }

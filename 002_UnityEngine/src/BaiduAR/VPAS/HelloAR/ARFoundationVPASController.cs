@@ -31,6 +31,7 @@ namespace BaiduAR.VPAS.HelloAR
 
         [TextArea(3, 3)]
         public string ProjectId;
+        public string serverHost = "http://203.0.113.10:";
         ARCameraManager mCameraManager;
         IntPtr yPlane = IntPtr.Zero;
 
@@ -79,7 +80,7 @@ namespace BaiduAR.VPAS.HelloAR
             ARContentCamera.projectionMatrix = ARFoundationCamera.projectionMatrix;
             ARContent.SetActive(false);
             ARSingleton<VPASControllerInterface>.Instance.RegisterVPASTrackEventHandler(new VPASTrackEventHandler(OnVPASTrackSuccess, OnVPASTrackFailed));
-            ARSingleton<VPASControllerInterface>.Instance.SetVpasServerDataForOpenMap("http://203.0.113.10:", "8999/vpas/resourcepoiid", "8000/ar-vps-ui/createlocatesession", "8000/ar-vps-ui/getlocation", "8000/ar-vps-ui/trackframe",
+            ARSingleton<VPASControllerInterface>.Instance.SetVpasServerDataForOpenMap(serverHost, "8999/vpas/resourcepoiid", "8000/ar-vps-ui/createlocatesession", "8000/ar-vps-ui/getlocation", "8000/ar-vps-ui/trackframe",
                 "8000/ar-vps-ui/destroylocatesession");
             InitVPAS();
             RefreshBtn();

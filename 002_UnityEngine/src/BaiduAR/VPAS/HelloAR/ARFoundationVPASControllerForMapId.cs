@@ -26,6 +26,7 @@ namespace BaiduAR.VPAS.HelloAR
         public GameObject ARContentDefault;
         public UnityEngine.UI.Text FPSText;
         public UnityEngine.UI.Text CameraPosText;
+        public string serverHost = "https://dusee.baidu.com/";
 
         private ARCameraManager mCameraManager;
         private IntPtr yPlane = IntPtr.Zero;
@@ -74,7 +75,7 @@ namespace BaiduAR.VPAS.HelloAR
             VPASControllerInterface.Instance.RegisterVPASTrackEventHandler(new VPASTrackEventHandler(
                 OnVPASTrackSuccess, OnVPASTrackFailed));
 
-            VPASControllerInterface.Instance.SetVpasServerDataForOpenMap("https://dusee.baidu.com/",
+            VPASControllerInterface.Instance.SetVpasServerDataForOpenMap(serverHost,
                 "ar-vps-ui/createsession_poi_map",
                 "ar-vps-ui/trackframe",
                 "ar-vps-ui/sessiondestroy");
