@@ -83,7 +83,7 @@ public class TicketGenerator : PropControllerBase
 
                 if (Input.GetMouseButton(0))
                 {
-                    if (m_prevPos != Vector3.negativeInfinity)
+                    if (!float.IsNegativeInfinity(m_prevPos.x))
                     {
                         RotateRoot(-Input.mousePosition + m_prevPos);
                     }
@@ -98,7 +98,7 @@ public class TicketGenerator : PropControllerBase
                 if (UIMgr.Instance.m_MiniGameMgr.m_isBegin == false)
                 {
                     Touch touch = Input.GetTouch(0);
-                    if (m_prevPos != Vector3.negativeInfinity)
+                    if (!float.IsNegativeInfinity(m_prevPos.x))
                     {
                         RotateRoot(-touch.position + new Vector2(m_prevPos.x, m_prevPos.y));
                     }

@@ -81,10 +81,9 @@ public class UIStore : MonoBehaviour
         {
             if (shop != null)
             {
-                // The object is activated before its text is set, so the text is assigned while it
-                // is already active.
-                wordGenerator.gameObject.SetActive(true);
+                // The text is set first: activating starts the word coroutine, which reads it at once.
                 wordGenerator.str = shop.comments;
+                wordGenerator.gameObject.SetActive(true);
             }
         }
     }

@@ -282,7 +282,8 @@ namespace UnityEngine
 
     public static class Physics
     {
-        /// <summary>The nearest enabled collider of an active object whose bounds the ray enters.</summary>
+        /// <summary>The nearest enabled collider of an active object whose bounds the ray enters;
+        /// as in Unity, one that the ray starts inside is not hit.</summary>
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
         {
             hitInfo = default;
@@ -292,7 +293,7 @@ namespace UnityEngine
                 if (!g.activeInHierarchy) continue;
                 foreach (var c in g.GetComponents<Collider>())
                 {
-                    if (!c.enabled || !c.bounds.IntersectRay(ray, out float d) || d > maxDistance || d >= best) continue;
+                    if (!c.enabled || c.bounds.Contains(ray.origin) || !c.bounds.IntersectRay(ray, out float d) || d > maxDistance || d >= best) continue;
                     best = d;
                     hitInfo = new RaycastHit { collider = c, distance = d, point = ray.GetPoint(d) };
                 }
@@ -329,5 +330,73 @@ namespace UnityEngine
         public Vector2 velocity;
         public float gravityScale = 1f;
         public bool isKinematic;
+    }
+
+    /// <summary>
+    /// Contacts, each frame before Update: Rigidbody2D move by their velocity; then a collider of
+    /// an object with a Rigidbody (2D: Rigidbody2D) that starts or stops overlapping another
+    /// collider's bounds sends OnTriggerEnter/Exit (when either is a trigger) or OnCollisionEnter/
+    /// Exit to both objects. As in Unity, a deactivated object gets no exit message.
+    /// </summary>
+    internal static class PhysicsWorld
+    {
+        static HashSet<(Component, Component)> touching = new HashSet<(Component, Component)>();
+
+        internal static void Reset() => touching = new HashSet<(Component, Component)>();
+
+        internal static void Step()
+        {
+            foreach (var rb in Object.FindObjectsOfType<Rigidbody2D>())
+                if (!rb.isKinematic) rb.transform.position += (Vector3)(rb.velocity * Time.deltaTime);
+
+            var now = new HashSet<(Component, Component)>();
+            var all = GameObject.all.Where(g => g.activeInHierarchy).SelectMany(g => g.components).ToList();
+            var cols = all.OfType<Collider>().Where(c => c.enabled).ToList();
+            for (int i = 0; i < cols.Count; i++)
+                for (int j = i + 1; j < cols.Count; j++)
+                    if ((Body<Rigidbody>(cols[i]) || Body<Rigidbody>(cols[j])) && cols[i].bounds.Intersects(cols[j].bounds)) now.Add((cols[i], cols[j]));
+            var cols2 = all.OfType<Collider2D>().Where(c => c.enabled).ToList();
+            for (int i = 0; i < cols2.Count; i++)
+                for (int j = i + 1; j < cols2.Count; j++)
+                    if ((Body<Rigidbody2D>(cols2[i]) || Body<Rigidbody2D>(cols2[j])) && cols2[i].bounds.Intersects(cols2[j].bounds)) now.Add((cols2[i], cols2[j]));
+
+            foreach (var p in now) if (!touching.Contains(p)) Contact(p.Item1, p.Item2, "Enter");
+            foreach (var p in touching)
+                if (!now.Contains(p) && p.Item1.gameObject.activeInHierarchy && p.Item2.gameObject.activeInHierarchy) Contact(p.Item1, p.Item2, "Exit");
+            touching = now;
+        }
+
+        static T Body<T>(Component c) where T : Component => c.GetComponentInParent<T>();
+
+        static void Contact(Component a, Component b, string phase)
+        {
+            if (a is Collider2D a2 && b is Collider2D b2)
+            {
+                Send(a, "OnTrigger" + phase + "2D", b2);
+                Send(b, "OnTrigger" + phase + "2D", a2);
+                return;
+            }
+            Collider ca = (Collider)a, cb = (Collider)b;
+            if (ca.isTrigger || cb.isTrigger)
+            {
+                Send(a, "OnTrigger" + phase, cb);
+                Send(b, "OnTrigger" + phase, ca);
+            }
+            else
+            {
+                Send(a, "OnCollision" + phase, new Collision { collider = cb });
+                Send(b, "OnCollision" + phase, new Collision { collider = ca });
+            }
+        }
+
+        /// <summary>To every MonoBehaviour of the collider's object, enabled or not, as Unity does.</summary>
+        static void Send(Component collider, string message, object arg)
+        {
+            foreach (var c in collider.gameObject.components.OfType<MonoBehaviour>().ToList())
+            {
+                var m = PlayerLoop.FindMethod(c.GetType(), message);
+                if (m != null && m.GetParameters().Length == 1) PlayerLoop.Call(c, m, new[] { arg });
+            }
+        }
     }
 }

@@ -160,6 +160,7 @@ namespace UnityEngine
             Time.time = 0; Time.frameCount = 0;
             Application.ResetEvents();
             Input.ResetState();
+            PhysicsWorld.Reset();
             AndroidJavaRegistry.Reset();
             GoogleARCore.Frame.CameraImage = new GoogleARCore.CameraImage();
         }
@@ -171,6 +172,7 @@ namespace UnityEngine
             Time.time += dt;
             Time.frameCount++;
             RunStarts();
+            PhysicsWorld.Step();
             FixedStep?.Invoke();
             foreach (var b in behaviours.ToList()) if (Runs(b)) Send(b, "Update");
             foreach (var inv in invokes.ToList())
@@ -415,6 +417,7 @@ namespace UnityEngine
                 bool more;
                 try { more = top.MoveNext(); }
                 catch (Exception e) { Report(e); co.Kill(); return; }
+                if (co.done) return;
                 if (!more)
                 {
                     co.stack.Pop();
