@@ -127,6 +127,7 @@ namespace Host
             duckController.playerAgertController = s.Agent;
             duckController.Tips = new GameObject("DuckTips");
             duckController.Tips.transform.SetParent(duck.transform, false);
+            duckController.Tips.SetActive(false);
             Child<Animator>("DuckModel", duck.transform);
 
             // The game managers; their prefabs come from the program's bundles.

@@ -18,6 +18,10 @@ public abstract class SceneTest : IDisposable
         PlayerLoop.Reset();
     }
 
+    /// <summary>Vectors computed in floats, compared as Unity's == does.</summary>
+    protected static void Near(Vector3 expected, Vector3 actual) =>
+        Assert.True(expected == actual, "expected " + expected.ToString("F4") + ", got " + actual.ToString("F4"));
+
     protected static T Make<T>(string name, Transform parent = null) where T : Component
     {
         var go = new GameObject(name);
