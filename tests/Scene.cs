@@ -10,6 +10,12 @@ public abstract class SceneTest : IDisposable
     protected SceneTest()
     {
         Debug.WriteToConsole = false;
+        Debug.unityLogger.logEnabled = true;
+        Debug.unityLogger.filterLogType = LogType.Log;
+        GoogleARCore.Session.Status = GoogleARCore.SessionStatus.Tracking;
+        UnityEngine.XR.ARFoundation.ARSession.state = UnityEngine.XR.ARFoundation.ARSessionState.None;
+        UnityEngine.Android.Permission.Granted.Clear();
+        Application.QuitRequested = false;
         PlayerLoop.Reset();
     }
 

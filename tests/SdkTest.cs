@@ -28,6 +28,9 @@ public abstract class SdkTest : SceneTest
         GlobalDataBundles.cameraMode = GlobalDataBundles.CAMERAMODE.WITHDEVICECAMERA;
         GlobalDataBundles.backgroundMode = GlobalDataBundles.BACKGROUNDMODE.WITHBACKGROUND;
         GlobalDataBundles.CameraIntrinsics = new float[] { 1200, 0, 640, 0, 1200, 360, 0, 0, 1 };
+        GlobalDataBundles.UseCustomCameraIntrinsics = false;
+        GlobalDataBundles.AdjustWidth = 1280;
+        GlobalDataBundles.AdjustHeight = 720;
         GlobalDataBundles.VpasGetCameraIntrinsicsUrl = "http://127.0.0.1:8000/ar-vps-ui/getcameraparams";
         VPASControllerOnlyLoc.ExecuteOnMainThread.Clear();
         HttpTaskUtility.ExecuteOnMainThread.Clear();

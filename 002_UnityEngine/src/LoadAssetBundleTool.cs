@@ -28,7 +28,7 @@ public class LoadAssetBundleTool : MonoBehaviour
 
     /// <summary>
     /// Only the Windows editor and Android set _localPath. On other platforms it stays null, so the
-    /// sprite, prefab and material loaders pass just the bundle file name.
+    /// sprite, prefab and material loaders pass just the bundle file name. Init sets it.
     /// </summary>
     private void SetPath()
     {
@@ -49,6 +49,7 @@ public class LoadAssetBundleTool : MonoBehaviour
     /// 加载UI
     /// </summary>
     private void Init() {
+        SetPath();
         LoadUI();
     }
 

@@ -40,10 +40,10 @@ public class UnityARCameraManagerTestMock : MonoBehaviour, IVideoDecodeEventHand
     private float[] world2CameraArray = new float[12];
     private int currentFrameIndex;
 
-    private string poseFilePath = "/Users/sampleuser/Downloads/F1/05_12_19_26_30/transform.txt";
-    private string videoFilePath = "/Users/sampleuser/Downloads/F1/05_12_19_26_30/video.mp4";
+    public string poseFilePath = "/Users/sampleuser/Downloads/F1/05_12_19_26_30/transform.txt";
+    public string videoFilePath = "/Users/sampleuser/Downloads/F1/05_12_19_26_30/video.mp4";
 
-    private string mockFusionPosePath = "/Users/sampleuser/Downloads/res_for1.txt";
+    public string mockFusionPosePath = "/Users/sampleuser/Downloads/res_for1.txt";
     
     public Text debugText;
 

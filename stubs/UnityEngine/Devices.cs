@@ -385,6 +385,7 @@ namespace HuaweiARUnitySDK
         public static Pose GetPose() => CameraPose;
         static IntPtr buffer;
         static int bufferSize;
+        internal static void Reset() { bufferSize = 0; }
         /// <summary>The preview's grey Y plane, in a buffer the device owns.</summary>
         public static ARCameraImageBytes AcquirPreviewImageBytes()
         {

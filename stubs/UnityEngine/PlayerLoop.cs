@@ -163,6 +163,7 @@ namespace UnityEngine
             PhysicsWorld.Reset();
             AndroidJavaRegistry.Reset();
             GoogleARCore.Frame.CameraImage = new GoogleARCore.CameraImage();
+            HuaweiARUnitySDK.ARFrame.Reset();
         }
 
         static void Frame(float dt, bool realTime)

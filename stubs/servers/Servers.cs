@@ -29,6 +29,8 @@ namespace StandInServers
         /// <summary>The frame of the last trackframe request and its size.</summary>
         public byte[] LastFrame { get; private set; }
         public int LastFrameWidth { get; private set; }
+        /// <summary>The device pose of the last trackframe request.</summary>
+        public float[] LastPose { get; private set; }
         public string DataFolder { get; private set; }
 
         public static Servers Start(string dataFile, params int[] ports)
@@ -171,6 +173,7 @@ namespace StandInServers
             for (int i = 0; i < 3; i++) r.ReadBytes(r.ReadInt32());
             LastFrame = r.ReadBytes(width * height * channels);
             LastFrameWidth = width;
+            LastPose = pose;
             bool located;
             lock (gate)
             {

@@ -33,6 +33,7 @@ namespace SyneLio
         private IVPASLocEventHandler locEventHandler;
         private IVPASTrackEventHandler trackEventHandler;
         private IVideoDecodeEventHandler videoDecodeEventHandler;
+        private bool initialised;
 
         private void Awake()
         {
@@ -174,9 +175,9 @@ namespace SyneLio
         #endregion
 
         #region VPAS
-        public void InitBaiduVPAS() { Controller.InitBaiduVPAS(); }
+        public void InitBaiduVPAS() { Controller.InitBaiduVPAS(); initialised = true; }
 
-        public void InitBaiduVPAS(string videoPath) { Controller.InitBaiduVPAS(videoPath); }
+        public void InitBaiduVPAS(string videoPath) { Controller.InitBaiduVPAS(videoPath); initialised = true; }
 
         /// <summary>A map id of 0 or more is the map key of the session; -1 gives none.</summary>
         public void InitBaiduVPAS(int poiId, int mapId)
@@ -187,12 +188,15 @@ namespace SyneLio
                 ARSynSingleton<ARConfig>.Instance.ArMapKey = mapId.ToString();
             }
             Controller.InitBaiduVPAS();
+            initialised = true;
         }
 
         public void SetCameraImageForAlgo(IntPtr grayImage, int width, int height) { Controller.SetCameraImageForAlgo(grayImage, width, height); }
 
+        /// <summary>Frames before InitBaiduVPAS have no session or request data to go with; they are dropped.</summary>
         public void TrackFrame(float[] vioPose, bool useLocPose)
         {
+            if (!initialised) return;
             int replies = HttpTaskUtility.Replies;
             Controller.TrackFrame(vioPose, useLocPose);
             ReportLoc(replies);
@@ -208,6 +212,7 @@ namespace SyneLio
             if (controller == null) return;
             controller.DestroyVPAS();
             controller = null;
+            initialised = false;
         }
         #endregion
 
