@@ -16,6 +16,8 @@ public abstract class SceneTest : IDisposable
         UnityEngine.XR.ARFoundation.ARSession.state = UnityEngine.XR.ARFoundation.ARSessionState.None;
         UnityEngine.Android.Permission.Granted.Clear();
         Application.QuitRequested = false;
+        Screen.width = 1080;
+        Screen.height = 1920;
         PlayerLoop.Reset();
     }
 
