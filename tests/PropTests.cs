@@ -129,6 +129,7 @@ public class PropTests : GameTest
         Assert.True(button.gameObject.activeSelf);
         Assert.Equal(new[] { 105 }, MiniGameMgr.Instance.couponIdList);
 
+        Random.InitState(7);
         button.onClick.Invoke();
         var content = MiniGameMgr.Instance.transform.Find("MiniGameContent");
         var countdown = content.Find("TimeText").GetComponent<Text>();

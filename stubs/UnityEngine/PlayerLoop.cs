@@ -164,6 +164,7 @@ namespace UnityEngine
             AndroidJavaRegistry.Reset();
             GoogleARCore.Frame.CameraImage = new GoogleARCore.CameraImage();
             HuaweiARUnitySDK.ARFrame.Reset();
+            AssetBundle.UnloadAllAssetBundles(false);
         }
 
         static void Frame(float dt, bool realTime)
