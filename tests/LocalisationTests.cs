@@ -24,6 +24,10 @@ public class LocalisationTests : SdkTest
         return vpas;
     }
 
+    /// <summary>Feeds one frame and pose per real-time frame, as the AR controllers do.</summary>
+    static bool Track(VPASControllerInterface vpas, IntPtr frame, int width, int height, float[] pose, Func<bool> done, int maxFrames = 120) =>
+        Feed(() => { vpas.SetCameraImageForAlgo(frame, width, height); vpas.TrackFrame(pose, true); }, done, maxFrames);
+
     void ExpectLocatedAt(Quaternion rotation, Vector3 position)
     {
         // The camera pose is the inverse of the model pose, which the echoing server leaves as sent.
@@ -49,7 +53,7 @@ public class LocalisationTests : SdkTest
         var position = new Vector3(1, 2, 3);
         float[] pose = PoseArray(rotation, position);
         IntPtr frame = Plane(1280, 720, (x, y) => 128);
-        Assert.True(Feed(() => { vpas.SetCameraImageForAlgo(frame, 1280, 720); vpas.TrackFrame(pose, true); }, () => events.LocOk > 0));
+        Assert.True(Track(vpas, frame, 1280, 720, pose, () => events.LocOk > 0));
         ExpectLocatedAt(rotation, position);
         Assert.True(events.TrackOk > 0);
         Assert.Equal(1, TrackRequests());
@@ -64,7 +68,7 @@ public class LocalisationTests : SdkTest
         var vpas = StartLocalisation();
         float[] pose = PoseArray(Quaternion.identity, Vector3.zero);
         IntPtr frame = Plane(1280, 720, (x, y) => 0);
-        Feed(() => { vpas.SetCameraImageForAlgo(frame, 1280, 720); vpas.TrackFrame(pose, true); }, () => events.LocOk >= 3, 200);
+        Track(vpas, frame, 1280, 720, pose, () => events.LocOk >= 3, 200);
         Assert.Equal(3, events.LocOk);
         Assert.Equal(3, TrackRequests());
     }
@@ -78,7 +82,7 @@ public class LocalisationTests : SdkTest
         GlobalDataBundles.SESSIONID = "no such session";
         float[] pose = PoseArray(Quaternion.identity, Vector3.one);
         IntPtr frame = Plane(1280, 720, (x, y) => 0);
-        Assert.True(Feed(() => { vpas.SetCameraImageForAlgo(frame, 1280, 720); vpas.TrackFrame(pose, true); }, () => events.LocFail > 0));
+        Assert.True(Track(vpas, frame, 1280, 720, pose, () => events.LocFail > 0));
         Assert.Equal(0, events.LocOk);
         Assert.True(events.TrackFail > 0);
         Assert.Equal(0, events.TrackOk);
@@ -93,7 +97,7 @@ public class LocalisationTests : SdkTest
         Assert.True(GlobalDataBundles.IfCreateSessionSuccess);
         float[] pose = PoseArray(Quaternion.identity, Vector3.zero);
         IntPtr frame = Plane(1280, 720, (x, y) => 0);
-        Feed(() => { vpas.SetCameraImageForAlgo(frame, 1280, 720); vpas.TrackFrame(pose, true); }, () => false, 15);
+        Track(vpas, frame, 1280, 720, pose, () => false, 15);
         Assert.Equal(0, TrackRequests());
     }
 
@@ -119,14 +123,13 @@ public class LocalisationTests : SdkTest
         var vpas = StartLocalisation();
         float[] pose = PoseArray(Quaternion.identity, Vector3.zero);
         IntPtr frame = Plane(1280, 720, (x, y) => 0);
-        Action feed = () => { vpas.SetCameraImageForAlgo(frame, 1280, 720); vpas.TrackFrame(pose, true); };
-        Assert.True(Feed(feed, () => events.LocOk > 0));
+        Assert.True(Track(vpas, frame, 1280, 720, pose, () => events.LocOk > 0));
         vpas.PauseRequestVPASServer();
         int before = TrackRequests();
-        Feed(feed, () => false, 25);
+        Track(vpas, frame, 1280, 720, pose, () => false, 25);
         Assert.Equal(before, TrackRequests());
         vpas.ResumeRequestVPASServer();
-        Assert.True(Feed(feed, () => TrackRequests() > before));
+        Assert.True(Track(vpas, frame, 1280, 720, pose, () => TrackRequests() > before));
     }
 
     [Fact]
@@ -158,14 +161,14 @@ public class LocalisationTests : SdkTest
         var vpas = StartLocalisation();
         float[] pose = PoseArray(Quaternion.identity, Vector3.zero);
         IntPtr small = Plane(640, 480, (x, y) => (byte)(x < 320 ? 10 : 20));
-        Assert.True(Feed(() => { vpas.SetCameraImageForAlgo(small, 640, 480); vpas.TrackFrame(pose, true); }, () => events.LocOk > 0));
+        Assert.True(Track(vpas, small, 640, 480, pose, () => events.LocOk > 0));
         Assert.Equal(1280 * 720, Server.LastFrame.Length);
         Assert.Equal(10, Server.LastFrame[0]);
         Assert.Equal(20, Server.LastFrame[1279]);
 
         IntPtr tall = Plane(1280, 960, (x, y) => (byte)(y < 120 || y >= 840 ? 1 : 2));
         int located = events.LocOk;
-        Assert.True(Feed(() => { vpas.SetCameraImageForAlgo(tall, 1280, 960); vpas.TrackFrame(pose, true); }, () => events.LocOk > located));
+        Assert.True(Track(vpas, tall, 1280, 960, pose, () => events.LocOk > located));
         Assert.All(Server.LastFrame, b => Assert.Equal(2, b));
     }
 

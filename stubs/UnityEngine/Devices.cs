@@ -25,6 +25,19 @@ namespace UnityEngine
 
     public delegate void AndroidJavaRunnable();
 
+    /// <summary>A camera's grey Y plane in a buffer the device owns and reuses, as the AR SDKs do.</summary>
+    internal sealed class GreyPlane
+    {
+        IntPtr buffer;
+        int size;
+        internal IntPtr Fill(int width, int height, byte grey)
+        {
+            if (size != width * height) { buffer = Marshal.AllocHGlobal(width * height); size = width * height; }
+            Marshal.Copy(Enumerable.Repeat(grey, size).ToArray(), 0, buffer, size);
+            return buffer;
+        }
+    }
+
     /// <summary>
     /// A Java class as C# code: static members are called on the class stand-in, instance members on
     /// the object that <see cref="New"/> returns. Unknown members throw as the JNI bridge does.
@@ -328,15 +341,9 @@ namespace GoogleARCore
         public int Width = 1280, Height = 720;
         public bool Available = true;
         public byte Grey = 128;
-        IntPtr buffer;
-        int bufferSize;
-        public CameraImageBytes AcquireCameraImageBytes()
-        {
-            if (!Available) return new CameraImageBytes();
-            if (bufferSize != Width * Height) { buffer = Marshal.AllocHGlobal(Width * Height); bufferSize = Width * Height; }
-            Marshal.Copy(Enumerable.Repeat(Grey, Width * Height).ToArray(), 0, buffer, Width * Height);
-            return new CameraImageBytes { IsAvailable = true, Width = Width, Height = Height, Y = buffer };
-        }
+        readonly GreyPlane plane = new GreyPlane();
+        public CameraImageBytes AcquireCameraImageBytes() => !Available ? new CameraImageBytes()
+            : new CameraImageBytes { IsAvailable = true, Width = Width, Height = Height, Y = plane.Fill(Width, Height, Grey) };
     }
 
     public static class Frame
@@ -383,16 +390,13 @@ namespace HuaweiARUnitySDK
         public static bool TextureIsAvailable() => TextureReady;
         public static ARTrackable.TrackingState GetTrackingState() => State;
         public static Pose GetPose() => CameraPose;
-        static IntPtr buffer;
-        static int bufferSize;
-        internal static void Reset() { bufferSize = 0; }
-        /// <summary>The preview's grey Y plane, in a buffer the device owns.</summary>
+        static GreyPlane plane = new GreyPlane();
+        internal static void Reset() { plane = new GreyPlane(); }
+        /// <summary>The preview's grey Y plane.</summary>
         public static ARCameraImageBytes AcquirPreviewImageBytes()
         {
             if (PreviewWidth <= 0 || PreviewHeight <= 0) return new ARCameraImageBytes();
-            if (bufferSize != PreviewWidth * PreviewHeight) { buffer = Marshal.AllocHGlobal(PreviewWidth * PreviewHeight); bufferSize = PreviewWidth * PreviewHeight; }
-            Marshal.Copy(Enumerable.Repeat(Grey, bufferSize).ToArray(), 0, buffer, bufferSize);
-            return new ARCameraImageBytes { IsAvailable = true, Width = PreviewWidth, Height = PreviewHeight, Y = buffer };
+            return new ARCameraImageBytes { IsAvailable = true, Width = PreviewWidth, Height = PreviewHeight, Y = plane.Fill(PreviewWidth, PreviewHeight, Grey) };
         }
     }
 }
