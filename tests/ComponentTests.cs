@@ -191,7 +191,7 @@ public class ComponentTests : GameTest
         Assert.Equal("arrow", tool.LoadUISprite("arrow").name);
         Assert.Equal("panel", tool.LoadUIPrefab("panel").name);
         Assert.Equal("glass", tool.LoadMaterial("glass").name);
-        Assert.Null(tool.LoadMaterial("glass"));
+        Assert.Equal("glass", tool.LoadMaterial("glass").name);
     }
 
     [Fact]

@@ -63,9 +63,8 @@ public class ShopTests : GameTest
     public void CommentButtonTogglesTheWordsOfTheShop()
     {
         Loaded();
-        var shop = Map.transform.Find("ShopsRoot/ShopCoffee").GetComponent<StoreController>();
-        shop.comments = new[] { "好喝", "推荐" };
-        StoreMgr.Instance.currentStore = shop;
+        Look(0, 95);
+        Assert.Equal("ShopBooks", StoreMgr.Instance.currentStore.name);
         var comment = Panel.Find("BtnComment").GetComponent<UIButtonComment>();
         var words = UIMgr.Instance.m_UIStore.wordGenerator;
 
@@ -74,8 +73,7 @@ public class ShopTests : GameTest
         Assert.Same(comment.commentSprites[1], comment.GetComponent<Image>().sprite);
         PlayerLoop.RunFrames(45);
         var shown = words.GetComponentsInChildren<Text>().Select(t => t.text).ToList();
-        Assert.Contains("好喝", shown);
-        Assert.Contains("推荐", shown);
+        Assert.Equal(new[] { "书很全", "文创好看", "适合候机" }, shown.Where(t => t != "").Distinct().OrderBy(t => t, System.StringComparer.Ordinal));
 
         comment.GetComponent<Button>().onClick.Invoke();
         Assert.False(words.gameObject.activeSelf);

@@ -199,6 +199,7 @@ public class LoadAssetBundleTool : MonoBehaviour
             return null;
         }
         materialFile = materialPack.LoadAsset<Material>(materialName);
+        materialPack.Unload(false);
         Debug.Log("材质成功读取");
 
         return materialFile;
