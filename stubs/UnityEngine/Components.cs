@@ -16,7 +16,6 @@ namespace UnityEngine
     {
         public Matrix4x4 projectionMatrix = Matrix4x4.identity;
         public float farClipPlane = 1000f, nearClipPlane = 0.3f, orthographicSize = 5f, fieldOfView = 60f;
-        public bool orthographic;
         /// <summary>The first enabled camera tagged MainCamera, as in Unity.</summary>
         public static Camera main =>
             GameObject.all.Where(g => g.activeInHierarchy && g.CompareTag("MainCamera"))
@@ -51,7 +50,6 @@ namespace UnityEngine
         public byte[] EncodeToJPG() => encoded ?? ImageHeader.BlankPng(width, height);
         public void LoadRawTextureData(IntPtr data, int size) { raw = new byte[size]; Marshal.Copy(data, raw, 0, size); }
         public void LoadRawTextureData(byte[] data) { raw = (byte[])data.Clone(); }
-        public byte[] GetRawTextureData() => raw ?? new byte[0];
         public void Apply() { }
     }
 
@@ -123,7 +121,6 @@ namespace UnityEngine
         public bool enabled = true;
         [SerializeField] Material shared;
         bool instanced;
-        public Material sharedMaterial { get => shared; set { shared = value; instanced = false; } }
         /// <summary>Reading gives this renderer its own copy, as in Unity.</summary>
         public Material material
         {
@@ -182,7 +179,6 @@ namespace UnityEngine
 
         public MainModule main => new MainModule(this);
         public ShapeModule shape => new ShapeModule(this);
-        public int particleCount => particles.Length;
         public void Play() { isPlaying = true; }
         public void Stop() { isPlaying = false; }
 
@@ -262,7 +258,6 @@ namespace UnityEngine
     {
         public Vector3 velocity;
         public bool isKinematic;
-        public bool useGravity = true;
     }
 
     public class Collision

@@ -88,8 +88,6 @@ namespace UnityEngine
         public T CallStatic<T>(string methodName, params object[] args) => Convert<T>(Class(methodName).CallStatic(methodName, Unwrap(args)));
         public void CallStatic(string methodName, params object[] args) => Class(methodName).CallStatic(methodName, Unwrap(args));
         public T GetStatic<T>(string fieldName) => Convert<T>(Class(fieldName).GetStatic(fieldName));
-        /// <summary>The C# stand-in behind this Java object.</summary>
-        public JavaStandIn StandIn => instance;
         public void Dispose() { }
 
         JavaStandIn Class(string member) => cls ?? throw new AndroidJavaException("java.lang.NoSuchMethodError: " + member);
@@ -133,7 +131,6 @@ namespace UnityEngine.AI
     public class NavMeshAgent : Behaviour
     {
         public float speed = 3.5f;
-        public float stoppingDistance;
         public bool isStopped;
         Vector3 dest;
         bool hasDest;
@@ -151,7 +148,6 @@ namespace UnityEngine.AI
                 return current;
             }
         }
-        public float remainingDistance => hasPath ? Vector3.Distance(transform.position, dest) : 0f;
 
         public bool SetDestination(Vector3 target)
         {
@@ -316,7 +312,6 @@ namespace GoogleARCore
     public struct CameraConfig
     {
         public Vector2 ImageSize { get; set; }
-        public Vector2 TextureSize { get; set; }
     }
 
     public class ARCoreSession : Behaviour

@@ -33,7 +33,6 @@ namespace UnityEngine
 
         public static void Log(object message) => Write(LogType.Log, message);
         public static void Log(object message, Object context) => Write(LogType.Log, message);
-        public static void LogFormat(string format, params object[] args) => Write(LogType.Log, string.Format(format, args));
         public static void LogWarning(object message) => Write(LogType.Warning, message);
         public static void LogWarning(object message, Object context) => Write(LogType.Warning, message);
         public static void LogError(object message) => Write(LogType.Error, message);
@@ -67,7 +66,6 @@ namespace UnityEngine
         public static string dataPath { get; set; } = System.IO.Path.GetTempPath();
         public static string persistentDataPath { get; set; } = System.IO.Path.GetTempPath();
         public static string streamingAssetsPath { get; set; } = System.IO.Path.GetTempPath();
-        public static bool isEditor => platform == RuntimePlatform.WindowsEditor || platform == RuntimePlatform.OSXEditor || platform == RuntimePlatform.LinuxEditor;
         public static bool isPlaying => true;
         public static int targetFrameRate { get; set; } = -1;
         public static string version { get; set; } = "1.0";
@@ -114,7 +112,6 @@ namespace UnityEngine
 
     public struct Touch
     {
-        public int fingerId { get; set; }
         public Vector2 position { get; set; }
         public Vector2 deltaPosition { get; set; }
         public TouchPhase phase { get; set; }
@@ -137,8 +134,6 @@ namespace UnityEngine
         public static Touch GetTouch(int index) => touchList[index];
 
         public static void PressKey(KeyCode key) { held.Add(key); down.Add(key); }
-        public static void ReleaseKey(KeyCode key) { held.Remove(key); }
-        public static void SetMouseButton(int button, bool pressed) { if (pressed && !mouseHeld[button]) mouseDown[button] = true; mouseHeld[button] = pressed; }
         public static void SetTouches(params Touch[] t) { touchList = t ?? new Touch[0]; }
 
         internal static void EndFrame() { down.Clear(); Array.Clear(mouseDown, 0, 3); }
@@ -151,14 +146,7 @@ namespace UnityEngine
         static readonly Dictionary<string, object> values = new Dictionary<string, object>();
         public static int GetInt(string key, int defaultValue = 0) => values.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
         public static void SetInt(string key, int value) => values[key] = value;
-        public static float GetFloat(string key, float defaultValue = 0) => values.TryGetValue(key, out var v) && v is float f ? f : defaultValue;
-        public static void SetFloat(string key, float value) => values[key] = value;
         public static string GetString(string key, string defaultValue = "") => values.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
-        public static void SetString(string key, string value) => values[key] = value;
-        public static bool HasKey(string key) => values.ContainsKey(key);
-        public static void DeleteKey(string key) => values.Remove(key);
-        public static void DeleteAll() => values.Clear();
-        public static void Save() { }
     }
 
     public static class Handheld
@@ -203,7 +191,6 @@ namespace UnityEngine
             if (string.IsNullOrEmpty(json)) return type.IsValueType ? Activator.CreateInstance(type) : null;
             return JsonConvert.DeserializeObject(json, type, settings);
         }
-        public static void FromJsonOverwrite(string json, object target) => JsonConvert.PopulateObject(json, target, settings);
 
         sealed class UnityFieldResolver : DefaultContractResolver
         {
@@ -263,20 +250,12 @@ namespace UnityEngine
 
 namespace UnityEngine.SceneManagement
 {
-    public struct Scene
-    {
-        public string name { get; internal set; }
-        public int buildIndex { get; internal set; }
-    }
-
     /// <summary>No scene files exist here: a load is recorded for the host, which builds scenes itself.</summary>
     public static class SceneManager
     {
         public static readonly List<string> LoadedScenes = new List<string>();
-        static Scene active = new Scene { name = "", buildIndex = 0 };
-        public static Scene GetActiveScene() => active;
-        public static void LoadScene(string sceneName) { LoadedScenes.Add(sceneName); active = new Scene { name = sceneName, buildIndex = -1 }; Debug.Log("LoadScene " + sceneName); }
-        public static void LoadScene(int sceneBuildIndex) { LoadedScenes.Add(sceneBuildIndex.ToString()); active = new Scene { name = sceneBuildIndex.ToString(), buildIndex = sceneBuildIndex }; Debug.Log("LoadScene " + sceneBuildIndex); }
+        public static void LoadScene(string sceneName) { LoadedScenes.Add(sceneName); Debug.Log("LoadScene " + sceneName); }
+        public static void LoadScene(int sceneBuildIndex) { LoadedScenes.Add(sceneBuildIndex.ToString()); Debug.Log("LoadScene " + sceneBuildIndex); }
     }
 }
 
