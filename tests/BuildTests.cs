@@ -23,12 +23,16 @@ public class BuildTests : SceneTest
         File.WriteAllLines(path, new[]
         {
             "short line",
-            "0 1 1 2 3 4 5 6 7 8 9 10 11 12",
+            "0 1 1.5 2 3 4 5 6 7 8 9 10 11 12",
         });
+        // The file's dot decimals read the same on a device whose locale writes a comma.
+        var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+        System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
         var poses = GlobalDataBundles.ReadPoseInFile(path);
+        System.Threading.Thread.CurrentThread.CurrentCulture = culture;
         Assert.Equal(2, poses.Count);
         Assert.Equal(Matrix4x4.identity, poses[0]);
-        Assert.Equal(new Vector4(1, 2, 3, 10), poses[1].GetRow(0));
+        Assert.Equal(new Vector4(1.5f, 2, 3, 10), poses[1].GetRow(0));
         Assert.Equal(new Vector4(4, 5, 6, 11), poses[1].GetRow(1));
         Assert.Equal(new Vector4(7, 8, 9, 12), poses[1].GetRow(2));
         Assert.Equal(new Vector4(0, 0, 0, 1), poses[1].GetRow(3));

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using System.IO;
 using System;
+using System.Globalization;
 
 public class GlobalDataBundles
 {
@@ -35,7 +36,7 @@ public class GlobalDataBundles
         // Flips the z axis; it is built for every call but never applied to the parsed poses
         // below.
         Matrix4x4 invert_z = Matrix4x4.TRS(Vector3.zero, Quaternion.identity, new Vector3(1, 1, -1));
-        StreamReader poseReader = new StreamReader(filePath);
+        using StreamReader poseReader = new StreamReader(filePath);
         string one_line;
         while ((one_line = poseReader.ReadLine()) != null)
         {
@@ -50,9 +51,9 @@ public class GlobalDataBundles
             Matrix4x4 current_pose = Matrix4x4.identity;
             // Tokens 2..10 fill the 3x3 rotation row by row and tokens 11..13 fill the translation
             // column; tokens 0 and 1 are skipped. Row 3 stays (0,0,0,1) from identity.
-            current_pose.SetRow(0, new Vector4(float.Parse(current_pose_str[2]), float.Parse(current_pose_str[3]), float.Parse(current_pose_str[4]), float.Parse(current_pose_str[11])));
-            current_pose.SetRow(1, new Vector4(float.Parse(current_pose_str[5]), float.Parse(current_pose_str[6]), float.Parse(current_pose_str[7]), float.Parse(current_pose_str[12])));
-            current_pose.SetRow(2, new Vector4(float.Parse(current_pose_str[8]), float.Parse(current_pose_str[9]), float.Parse(current_pose_str[10]), float.Parse(current_pose_str[13])));
+            current_pose.SetRow(0, new Vector4(float.Parse(current_pose_str[2], CultureInfo.InvariantCulture), float.Parse(current_pose_str[3], CultureInfo.InvariantCulture), float.Parse(current_pose_str[4], CultureInfo.InvariantCulture), float.Parse(current_pose_str[11], CultureInfo.InvariantCulture)));
+            current_pose.SetRow(1, new Vector4(float.Parse(current_pose_str[5], CultureInfo.InvariantCulture), float.Parse(current_pose_str[6], CultureInfo.InvariantCulture), float.Parse(current_pose_str[7], CultureInfo.InvariantCulture), float.Parse(current_pose_str[12], CultureInfo.InvariantCulture)));
+            current_pose.SetRow(2, new Vector4(float.Parse(current_pose_str[8], CultureInfo.InvariantCulture), float.Parse(current_pose_str[9], CultureInfo.InvariantCulture), float.Parse(current_pose_str[10], CultureInfo.InvariantCulture), float.Parse(current_pose_str[13], CultureInfo.InvariantCulture)));
             result.Add(current_pose);
         }
         return result;

@@ -401,7 +401,7 @@ public class VPASBundleData : SyneLio.ARSingleton_Des<VPASBundleData>
         }
 
         {
-            string pbBufferString = Marshal.PtrToStringUni(pbBuffer.PbBufferData);
+            string pbBufferString = Marshal.PtrToStringUni(pbBuffer.PbBufferData, pbBuffer.PbBufferLength / 2);
             Int32 newlength = pbBuffer.PbBufferLength;
             SyneLio.ARDebugBAR.Log("pbBufferString = " + pbBufferString + ":" + newlength + ":" + Marshal.SizeOf(pbBuffer.PbBufferData));
 
@@ -580,13 +580,15 @@ public class MacOSPlugins : SyneLio.ARSingleton_Des<MacOSPlugins>
     }
 
     /// <summary>
-    /// The native library keeps the delegate it is given. Passing a static method keeps the target
-    /// valid for the life of the process.
+    /// The native library keeps the delegate it is given, so it is held in a static field for the
+    /// life of the process; a temporary delegate could be collected while native code still calls it.
     /// </summary>
     public static void ShowLog()
     {
-        MacOSPlugins.init_csharp_delegate(MacOSPlugins.LogMessageFromCpp);
+        MacOSPlugins.init_csharp_delegate(MacOSPlugins.logDelegate);
     }
+
+    private static readonly LogDelegate logDelegate = MacOSPlugins.LogMessageFromCpp;
 
     public delegate void LogDelegate(IntPtr message, int iSize);
 

@@ -255,6 +255,7 @@ private AndroidJavaClass InitJavaClass (string ClassName = "BaiduARUnityBridge",
             // Removing the cache entry makes the next gesture call create a new Java object, so
             // release must come before any new initialisation.
             androidJavaObjectMap.Remove("BaiduARUnityPaddle");
+            clazz.Dispose();
 
         }
 

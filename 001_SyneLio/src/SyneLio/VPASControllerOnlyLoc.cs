@@ -15,6 +15,12 @@ namespace SyneLio
     public class VPASControllerOnlyLoc : BaseVPASController, SyneLio.VPASBundleDataController.VPASCallback
     {
         private GlobalDataBundles.CameraFrameData cameraFrameData;
+        /// <summary>
+        /// The planes SetCameraImage allocated and the Y size they hold. cameraFrameData may point
+        /// at a plugin's or caller's frame instead, so only these are freed in DestroyVPAS.
+        /// </summary>
+        private IntPtr ownFrameDataY = IntPtr.Zero, ownFrameDataUV = IntPtr.Zero;
+        private int ownFrameSize;
         private Thread vpsDataProcessAndPostThread;
         /// <summary>
         /// Twelve zeros, sent in place of the camera pose when the caller gives a pose that is not
@@ -26,7 +32,7 @@ namespace SyneLio
         /// <summary>
         /// Actions queued here by the request thread run in TrackFrame, at most one per frame,
         /// because the request coroutine needs a new GameObject and that must be created on the
-        /// main thread.
+        /// main thread. Both threads use it under a lock on the queue.
         /// </summary>
         public static readonly Queue<Action> ExecuteOnMainThread = new Queue<Action>();
         /// <summary>
@@ -79,6 +85,8 @@ namespace SyneLio
             int num = 0;
             if (this.vpsDataProcessAndPostThread != null)
             {
+                // A suspended thread cannot be aborted, so a paused one is resumed first.
+                if ((this.vpsDataProcessAndPostThread.ThreadState & ThreadState.Suspended) != 0) this.vpsDataProcessAndPostThread.Resume();
                 this.vpsDataProcessAndPostThread.Abort();
             }
             return num;
@@ -109,16 +117,20 @@ namespace SyneLio
             base.DestroyVPAS();
             if (this.vpsDataProcessAndPostThread != null)
             {
+                // A suspended thread cannot be aborted, so a paused one is resumed first.
+                if ((this.vpsDataProcessAndPostThread.ThreadState & ThreadState.Suspended) != 0) this.vpsDataProcessAndPostThread.Resume();
                 this.vpsDataProcessAndPostThread.Abort();
             }
-            if (cameraFrameData.FrameDataY != IntPtr.Zero)
+            if (ownFrameDataY != IntPtr.Zero)
             {
-                Marshal.FreeHGlobal(this.cameraFrameData.FrameDataY);
+                Marshal.FreeHGlobal(this.ownFrameDataY);
             }
-            if (cameraFrameData.FrameDataUV != IntPtr.Zero)
+            if (ownFrameDataUV != IntPtr.Zero)
             {
-                Marshal.FreeHGlobal(this.cameraFrameData.FrameDataUV);
+                Marshal.FreeHGlobal(this.ownFrameDataUV);
             }
+            this.ownFrameDataY = this.ownFrameDataUV = IntPtr.Zero;
+            this.ownFrameSize = 0;
         }
 
         public override void InitBaiduVPAS()
@@ -168,12 +180,15 @@ namespace SyneLio
                 {
                     ARDebugBAR.Log("0000 vpsDataProcessAndPostThread ---> canSendDataToServer = " + this.canSendDataToServer + ": GlobalDataBundles.IfCreateSessionSuccess = "
                         + GlobalDataBundles.IfCreateSessionSuccess + " :session = " + GlobalDataBundles.SESSIONID);
-                    ExecuteOnMainThread.Enqueue(delegate
+                    lock (ExecuteOnMainThread)
                     {
-                        // This runs later on the main thread, so it reads VPSRequestData as it
-                        // stands then, which may be a newer frame than the one that set the flag.
-                        new GameObject().AddComponent<HttpTaskUtility>().StartCoroutine(ARSingleton_Des<VPASBundleDataController>.Instance.RequestVPASData(ARSingleton_Des<VPASBundleDataController>.Instance.VPSRequestData, ARSingleton_Des<VPASBundleDataController>.Instance.DeviceData));
-                    });
+                        ExecuteOnMainThread.Enqueue(delegate
+                        {
+                            // This runs later on the main thread, so it reads VPSRequestData as it
+                            // stands then, which may be a newer frame than the one that set the flag.
+                            new GameObject().AddComponent<HttpTaskUtility>().StartCoroutine(ARSingleton_Des<VPASBundleDataController>.Instance.RequestVPASData(ARSingleton_Des<VPASBundleDataController>.Instance.VPSRequestData, ARSingleton_Des<VPASBundleDataController>.Instance.DeviceData));
+                        });
+                    }
                     this.canSendDataToServer = false;
                 }
             }
@@ -187,18 +202,20 @@ namespace SyneLio
         /// <summary>
         /// Copies the Y plane (width*height bytes) and the UV plane (half that) into buffers this
         /// object owns. For 1280x720 that is 921600 and 460800 bytes. The buffers are allocated on
-        /// first use only and are not resized, so a later larger frame would overrun them.
+        /// first use and again when a larger frame comes.
         /// </summary>
         public override void SetCameraImage(IntPtr yPlaneImageData, IntPtr uvPlaneImageData, int width, int height)
         {
-            if (this.cameraFrameData.FrameDataY == IntPtr.Zero)
+            if (this.ownFrameSize < width * height)
             {
-                this.cameraFrameData.FrameDataY = Marshal.AllocHGlobal(width * height);
+                Marshal.FreeHGlobal(this.ownFrameDataY);
+                Marshal.FreeHGlobal(this.ownFrameDataUV);
+                this.ownFrameDataY = Marshal.AllocHGlobal(width * height);
+                this.ownFrameDataUV = Marshal.AllocHGlobal((width * height) >> 1);
+                this.ownFrameSize = width * height;
             }
-            if (this.cameraFrameData.FrameDataUV == IntPtr.Zero)
-            {
-                this.cameraFrameData.FrameDataUV = Marshal.AllocHGlobal((width * height) >> 1);
-            }
+            this.cameraFrameData.FrameDataY = this.ownFrameDataY;
+            this.cameraFrameData.FrameDataUV = this.ownFrameDataUV;
             unsafe
             {
                 System.Buffer.MemoryCopy(yPlaneImageData.ToPointer(), this.cameraFrameData.FrameDataY.ToPointer(), width * height, width * height);
@@ -240,8 +257,8 @@ namespace SyneLio
                 grayImage = AndroidPlugins.crop_image(grayImage, width, height, 1280, 720);
                 ARDebugBAR.Log(" start crop_image 1280*960 ");
             }
-            // Stores the caller's pointer, not a copy, and replaces any buffer allocated in
-            // SetCameraImage. DestroyVPAS will later free whatever pointer is held here.
+            // Stores the caller's pointer, not a copy; the caller keeps owning it, and a buffer
+            // allocated in SetCameraImage stays held for DestroyVPAS to free.
             cameraFrameData.FrameDataY = grayImage;
         }
         #region Track
@@ -316,9 +333,12 @@ namespace SyneLio
         public override void TrackFrame(float[] vioPose, bool useLocPose)
         {
             base.TrackFrame(vioPose, useLocPose);
-            if (ExecuteOnMainThread.Count > 0)
+            lock (ExecuteOnMainThread)
             {
-                ExecuteOnMainThread.Dequeue().Invoke();
+                if (ExecuteOnMainThread.Count > 0)
+                {
+                    ExecuteOnMainThread.Dequeue().Invoke();
+                }
             }
             // Without a device camera, frames come from elsewhere, so initialisation success is
             // not required.
