@@ -136,6 +136,10 @@ public class ComponentTests : GameTest
         Assert.DoesNotContain("dropped", text);
         Assert.Contains("] Warning: kept", text);
         Assert.DoesNotContain("after", text);
+
+        Application.platform = RuntimePlatform.LinuxPlayer;
+        new FileLogger().Log("on linux", "", LogType.Log);
+        Assert.Contains("] Log: on linux", File.ReadAllText(log));
     }
 
     [Theory]

@@ -54,6 +54,7 @@ public class GameStartTests : GameTest
         PlayerLoop.RunFrames(1);
         s.Game.SendEnToUnity("{\"value\":\"pro\",\"apiUrl\":\"http://127.0.0.1:17101\"}");
         Assert.Equal(GalneDexConfig.webStorePath_Pro, s.Game.webStorePath);
+        Assert.StartsWith("https://", s.Game.webStorePath);
         s.Game.SendEnToUnity("{\"value\":\"dev\",\"apiUrl\":\"http://127.0.0.1:17101\"}");
         Assert.Equal(GalneDexConfig.webVideoPath_Test, s.Game.webVideoPath);
         s.Game.SendEnToUnity("{\"value\":\"other\",\"apiUrl\":\"http://127.0.0.1:17101\"}");
@@ -75,6 +76,8 @@ public class GameStartTests : GameTest
         var before = controls.Select(r => r.anchoredPosition.y).ToList();
         s.Game.SendBarHeightToUnity("{\"height\":40}");
         Assert.Equal(before.Select(y => y - 40), controls.Select(r => r.anchoredPosition.y));
+        ui.SetUIButtunState(false);
+        Assert.All(controls.Skip(1), r => Assert.False(r.gameObject.activeSelf));
     }
 
     [Fact]
@@ -110,9 +113,11 @@ public class GameStartTests : GameTest
     public void LocalisationMovesTheContentCameraAndThePlayerFollows()
     {
         var s = Loaded();
+        s.ARCore.ARContentDefault = null;
         s.ARCore.enabled = true;
         Assert.True(Feed(() => { }, () => s.Game.signalIndex > 0));
         Assert.True(s.ARContent.activeSelf);
+        Assert.Equal("Show", s.ARCore.ModelBtnText.text);
         Assert.Equal(1280 * 720, Server.LastFrame.Length);
         // The device camera stands 1.5 up; the content camera takes the inverse of that pose.
         Assert.Equal(new Vector3(0, -1.5f, 0), s.ContentCamera.transform.position);
@@ -151,5 +156,15 @@ public class GameStartTests : GameTest
         Assert.False(Map.gameObject.activeSelf);
         UIMgr.Instance.m_BtnBack.onClick.Invoke();
         Assert.Equal(2, s.Native.Received.Count(c => c == "unityCancle"));
+    }
+
+    [Fact]
+    public void LeavingBeforeTheMapHasLoadedStillTellsTheNativeApp()
+    {
+        var s = Start();
+        PlayerLoop.RunFrames(1);
+        Assert.Null(Map);
+        UIMgr.Instance.m_BtnBack.onClick.Invoke();
+        Assert.Equal(1, s.Native.Received.Count(c => c == "unityCancle"));
     }
 }

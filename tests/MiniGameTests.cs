@@ -84,6 +84,7 @@ public class MiniGameTests : GameTest
         activity.isPlaying = false;
         game.GameShow();
         Assert.True(game.gameInfoPanel.activeSelf);
+        Assert.True(activity.isPlaying);
         Assert.False(UIMgr.Instance.m_content.gameObject.activeSelf);
 
         Tips.SetGainCouponTipsState(true, "x");
@@ -163,6 +164,10 @@ public class MiniGameTests : GameTest
         Assert.Contains(104, Server.Gained);
         Assert.True(s.Game.couponDic.ContainsKey(104));
         Assert.True(shops[0].gameSucceed);
+        string queried = null;
+        Utility.Instance.QueryCouponInfo(104, coupon => queried = coupon.couponName);
+        PlayerLoop.RunFrames(2);
+        Assert.Equal("餐厅代金券", queried);
 
         game.GameRePlay();
         PlayerLoop.RunFrames(1);
@@ -283,6 +288,15 @@ public class MiniGameTests : GameTest
         Assert.True(content.activeSelf);
         PlayerLoop.RunFrames(20);
         Assert.Equal("3", countdown.text);
+        // A round cut short by disabling the game leaves no clock running into the next one.
+        PlayerLoop.RunFrames(130);
+        root.SetActive(false);
+        PlayerLoop.RunFrames(60);
+        root.SetActive(true);
+        game.btnBegin.onClick.Invoke();
+        PlayerLoop.RunFrames(100);
+        Assert.False(game.successEndPanel.activeSelf);
+        Assert.Equal("1", countdown.text);
         game.Exit();
         Assert.False(content.activeSelf);
         Assert.False(game.isBegin);
@@ -318,6 +332,9 @@ public class MiniGameTests : GameTest
         Assert.True(activity.redPackagePanel.activeSelf);
         Assert.Equal("Show", activity.redPackagePanel.transform.GetChild(0).GetComponent<Animator>().CurrentState);
         Assert.Equal(1, PlayerPrefs.GetInt("activityState300"));
+        activity.btnClose2.onClick.Invoke();
+        Assert.False(activity.redPackagePanel.activeSelf);
+        activity.btnCompound.onClick.Invoke();
 
         activity.couponIdList = new List<int> { 107 };
         activity.btnPackage.onClick.Invoke();

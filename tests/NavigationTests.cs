@@ -31,7 +31,7 @@ public class NavigationTests : GameTest
         Gate.gameObject.SetActive(true);
         var unnamed = Object.Instantiate(GameMgr.Instance.navigationTargetPrefab);
         Assert.Equal("NavigationTarget(Clone)", unnamed.GetComponent<IsNavigationTarget>().targetName);
-        Object.DestroyImmediate(unnamed);
+        for (int i = 0; i < 11; i++) Object.Instantiate(GameMgr.Instance.navigationTargetPrefab);
 
         var button = OpenList();
         Assert.True(Panel.activeSelf);
@@ -39,9 +39,10 @@ public class NavigationTests : GameTest
         Assert.Equal("Gate A1", button.GetComponentInChildren<Text>().text);
         Assert.Same(Tools.Instance.texDic["http://127.0.0.1:17101/files/gate.png"], button.GetComponent<RawImage>().texture);
         Assert.Same(Gate.gameObject, button.GetComponent<NavigationTargetListButton>().target);
-        Assert.Equal(0.3296146f * Screen.height, Panel.GetComponentInChildren<ScrollRect>().content.sizeDelta.y, 2);
+        // Thirteen buttons take two steps of height.
+        Assert.Equal(2 * 0.3296146f * Screen.height, Panel.GetComponentInChildren<ScrollRect>().content.sizeDelta.y, 2);
         OpenList();
-        Assert.Single(Panel.GetComponentsInChildren<NavigationTargetListButton>());
+        Assert.Equal(13, Panel.GetComponentsInChildren<NavigationTargetListButton>().Length);
         Panel.transform.Find("BtnBack").GetComponent<Button>().onClick.Invoke();
         Assert.False(Panel.activeSelf);
     }
@@ -116,6 +117,14 @@ public class NavigationTests : GameTest
         PlayerLoop.RunFrames(10);
         UIMgr.Instance.GameUIPause();
         Assert.Null(Nav.navigationTarget);
+        Assert.False(s.Line._lineRenderer.gameObject.activeSelf);
+        Assert.False(s.Line.duck.gameObject.activeSelf);
+
+        // Stopped before the line shows, the route stays ended.
+        Nav.SetNavigationTarget(Gate, "Gate A1");
+        PlayerLoop.RunFrames(2);
+        StopButton.GetComponent<Button>().onClick.Invoke();
+        PlayerLoop.RunFrames(80);
         Assert.False(s.Line._lineRenderer.gameObject.activeSelf);
         Assert.False(s.Line.duck.gameObject.activeSelf);
     }

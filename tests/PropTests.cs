@@ -95,6 +95,14 @@ public class PropTests : GameTest
         PlayerLoop.RunFrames(1);
         Input.SetTouches();
         Assert.True(Quaternion.Angle(Quaternion.identity, root.localRotation) > 1f);
+        Quaternion turned = root.localRotation;
+        Input.mousePosition = new Vector3(100, 0);
+        Input.PressMouse(0);
+        PlayerLoop.RunFrames(1);
+        Input.mousePosition = new Vector3(40, 0);
+        PlayerLoop.RunFrames(1);
+        Input.ReleaseMouse(0);
+        Assert.True(Quaternion.Angle(turned, root.localRotation) > 1f);
 
         Tap(cards[0]);
         var ticket = UIMgr.Instance.m_UITicket;
@@ -117,6 +125,12 @@ public class PropTests : GameTest
         ticket.m_btnBack.onClick.Invoke();
         PlayerLoop.RunFrames(12);
         Assert.False(ticket.gameObject.activeSelf);
+
+        // A coupon that is not known deals no card, and hidden cards are dealt again.
+        GameMgr.Instance.couponDic.Remove(104);
+        PlayerLoop.RunFrames(30 * 24);
+        Assert.All(root.GetComponentsInChildren<TicketController>(), c => Assert.Equal(103, c.couponId));
+        Assert.InRange(root.GetComponentsInChildren<TicketController>(true).Length, 2, 6);
     }
 
     [Fact]

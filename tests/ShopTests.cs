@@ -57,6 +57,20 @@ public class ShopTests : GameTest
         Look(0, 95);
         Assert.Equal(1, Requests("/queryStoreId"));
         Assert.InRange(PanelHeight, 334.9f, 335.1f);
+
+        // Another store chosen while the panel is still opening takes its place.
+        var store = UIMgr.Instance.m_UIStore;
+        var books = StoreMgr.Instance.storeInfoDic.Values.Single();
+        var other = JsonUtility.FromJson<StoreInfo>(JsonUtility.ToJson(books));
+        other.storeName = "Other";
+        store.ShowOrHideShopH5Panel(false);
+        PlayerLoop.RunFrames(60);
+        store.ShowOrHideShopH5Panel(true, books);
+        PlayerLoop.RunFrames(2);
+        store.ShowOrHideShopH5Panel(true, other);
+        PlayerLoop.RunFrames(100);
+        Assert.Equal("Other", PanelText("Content/Name"));
+        Assert.InRange(PanelHeight, 334.9f, 335.1f);
     }
 
     [Fact]
@@ -74,6 +88,8 @@ public class ShopTests : GameTest
         PlayerLoop.RunFrames(45);
         var shown = words.GetComponentsInChildren<Text>().Select(t => t.text).ToList();
         Assert.Equal(new[] { "书很全", "文创好看", "适合候机" }, shown.Where(t => t != "").Distinct().OrderBy(t => t, System.StringComparer.Ordinal));
+        PlayerLoop.RunFrames(150);
+        Assert.Equal(1 + 3, words.transform.childCount);
 
         comment.GetComponent<Button>().onClick.Invoke();
         Assert.False(words.gameObject.activeSelf);

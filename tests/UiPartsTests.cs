@@ -37,6 +37,12 @@ public class UiPartsTests : GameTest
         Tips.m_UIGainCouponTips.OnBtnExitClick();
         PlayerLoop.RunFrames(10);
         Assert.False(Tips.m_UIGainCouponTips.gameObject.activeSelf);
+
+        Tips.SetScanTipsState(true);
+        PlayerLoop.RunFrames(1);
+        Tips.m_UIScanTips.transform.Find("BtnExit").GetComponent<Button>().onClick.Invoke();
+        PlayerLoop.RunFrames(10);
+        Assert.False(Tips.m_UIScanTips.gameObject.activeSelf);
     }
 
     [Fact]
@@ -105,6 +111,42 @@ public class UiPartsTests : GameTest
         PlayerLoop.RunFrames(2);
         Assert.Equal(downloads, Requests("/files/advert.png"));
         Assert.Equal(1400, loaded.width);
+
+        // A picture whose address does not end in .png or .jpg is shown, though not cached.
+        loaded = null;
+        utility.StartCoroutine(utility.LoadTexture(Advert + "?v=2", null, (image, texture) => loaded = texture));
+        PlayerLoop.RunFrames(2);
+        Assert.Equal(1400, loaded.width);
+
+        // Failed downloads retry a second later, and the caller waits for them.
+        const string offline = "http://127.0.0.1:1/files/";
+        bool done = false;
+        Tools.Instance.StartCoroutine(Then(Tools.Instance.LoadTexture(offline + "gate.png", null), () => done = true));
+        utility.StartCoroutine(utility.LoadTexture(offline + "missing.png"));
+        PlayerLoop.RunFrames(15);
+        Assert.False(done);
+        Assert.Equal(1, Logged(offline + "missing.png"));
+        PlayerLoop.RunFrames(20);
+        Assert.Equal(2, Logged(offline + "missing.png"));
+
+        // A failed request retries at the same address.
+        Tools.Instance.windowHost = "http://127.0.0.1:1";
+        GameMgr.Instance.runAtWindow = true;
+        Tools.Instance.StartCoroutine(Tools.Instance.PostUrl("/ar/queryStoreId", "{}"));
+        PlayerLoop.RunFrames(35);
+        Assert.Equal(2, Logged("后台接口访问出错http://127.0.0.1:1/ar/queryStoreId--"));
+    }
+
+    readonly System.Collections.Generic.List<string> logged = new System.Collections.Generic.List<string>();
+
+    public UiPartsTests() { Application.logMessageReceived += (line, trace, type) => logged.Add(line); }
+
+    int Logged(string start) => logged.Count(l => l.StartsWith(start));
+
+    static System.Collections.IEnumerator Then(System.Collections.IEnumerator first, System.Action then)
+    {
+        yield return first;
+        then();
     }
 
     [Fact]
@@ -130,9 +172,26 @@ public class UiPartsTests : GameTest
         utility.StartCoroutine(utility.LoadGround(map));
         PlayerLoop.RunFrames(2);
         Assert.NotNull(utility.modleMapMgr.transform.Find("ShopsRoot/ShopCoffee"));
+        Assert.Equal(Quaternion.Euler(0, 0, 180), utility.modleMapMgr.transform.rotation);
         utility.StartCoroutine(utility.LoadGround(map));
         PlayerLoop.RunFrames(1);
         Assert.Equal(Quaternion.Euler(0, 0, 180), utility.modleMapMgr.transform.rotation);
         Assert.Equal(mapDownloads + 1, Requests("/files/armap.json"));
+
+        // Leaving unloads the bundles; the props they held are loaded anew afterwards.
+        utility.UnityCancle();
+        got = null;
+        utility.StartCoroutine(utility.LoadPropModle(prop, null, (prefab, item) => got = prefab));
+        PlayerLoop.RunFrames(1);
+        Assert.True(got != null);
+
+        // Failed downloads retry a second later, and the caller waits for them.
+        bool done = false;
+        utility.StartCoroutine(Then(utility.LoadPropModle("http://127.0.0.1:1/files/treasure.json", null), () => done = true));
+        utility.StartCoroutine(utility.LoadGround("http://127.0.0.1:1/files/armap.json"));
+        PlayerLoop.RunFrames(15);
+        Assert.False(done);
+        Assert.Equal(1, Logged("网络加载道具模型失败！"));
+        Assert.Equal(1, Logged("网络加载地图模型失败！"));
     }
 }

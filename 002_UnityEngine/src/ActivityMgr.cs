@@ -63,8 +63,8 @@ public class ActivityMgr : GameMgrBase
 
     public void RedPackagePanelClose()
     {
-        // Both references are assigned only by CompoundRedPackage and RedPackageClick, so those
-        // must have run before this is called.
+        // Both references are assigned by CompoundRedPackage, so it must have run before this is
+        // called.
         m_redPackage1.SetActive(false);
         m_redPackage2.SetActive(false);
         redPackagePanel.SetActive(false);
@@ -98,9 +98,9 @@ public class ActivityMgr : GameMgrBase
                         {
                             Utility.Instance.QueryCouponInfo(resultData.gainResultList[i].couponId, (coupon) =>
                             {
-                                if (!GameMgr.Instance.couponDic.ContainsKey(resultData.gainResultList[0].couponId))
+                                if (!GameMgr.Instance.couponDic.ContainsKey(coupon.couponId))
                                 {
-                                    GameMgr.Instance.couponDic.Add(resultData.gainResultList[0].couponId, coupon);
+                                    GameMgr.Instance.couponDic.Add(coupon.couponId, coupon);
                                 }
                                 redPackageText.text = coupon.couponName;
                             });
@@ -151,6 +151,7 @@ public class ActivityMgr : GameMgrBase
             redPackageText.gameObject.SetActive(false);
             redPackagePanel.SetActive(true);
             m_redPackage1 = redPackagePanel.transform.GetChild(0).gameObject;
+            m_redPackage2 = redPackagePanel.transform.GetChild(1).gameObject;
             m_redPackage1.GetComponent<Animator>().Play("Show");
             m_redPackage1.SetActive(true);
             activityState = 1;

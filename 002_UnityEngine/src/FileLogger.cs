@@ -9,7 +9,7 @@ public class FileLogger : ILogger
 
     public FileLogger(bool isClear = true)
     {
-        // On platforms not listed here path stays null.
+        // Platforms not listed here write to persistentDataPath too.
         switch (Application.platform)
         {
             case RuntimePlatform.IPhonePlayer:
@@ -24,6 +24,9 @@ public class FileLogger : ILogger
                 path = Path.Combine(Application.dataPath, "log.txt");
                 break;
             case RuntimePlatform.Android:
+                path = Path.Combine(Application.persistentDataPath, "log.txt");
+                break;
+            default:
                 path = Path.Combine(Application.persistentDataPath, "log.txt");
                 break;
         }

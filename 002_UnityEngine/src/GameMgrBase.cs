@@ -140,6 +140,6 @@ public class GameMgrBase : MonoBehaviour
         StoreMgr.Instance.StoreLost();
         UIMgr.Instance.m_UITipsMgr.SetAllTipsHide();
         UIMgr.Instance.SetContentUIState(false);
-        ActivityMgr.Instance.isPlaying = false;
+        ActivityMgr.Instance.isPlaying = true;
     }
 }

@@ -21,6 +21,7 @@ public class KnifeGameMgr : GameMgrBase
     private RaycastHit hit;
     private List<Knife> kniveList = new List<Knife>();
     private GameObject tempKnife;
+    private Coroutine m_GenerateKnife;
     public Text resultText;
 
     void Awake()
@@ -47,7 +48,7 @@ public class KnifeGameMgr : GameMgrBase
         circle.hitedKnife.Clear();
         StartCoroutine(circle.RelaseAllKnife());
         totalSpawnKnife = 0;
-        StartCoroutine(GenerateKnife());
+        m_GenerateKnife = StartCoroutine(GenerateKnife());
     }
 
     public override void Reset()
@@ -67,7 +68,7 @@ public class KnifeGameMgr : GameMgrBase
         {
             tempKnife.GetComponent<Knife>().ThrowKnife();
             tempKnife = null;
-            StartCoroutine(GenerateKnife());
+            m_GenerateKnife = StartCoroutine(GenerateKnife());
         }
     }
 
@@ -100,7 +101,10 @@ public class KnifeGameMgr : GameMgrBase
     public override void GameEnd()
     {
         base.GameEnd();
-        StopCoroutine(GenerateKnife());
+        if (m_GenerateKnife != null)
+        {
+            StopCoroutine(m_GenerateKnife);
+        }
     }
 
     private void Clear()
@@ -153,9 +157,9 @@ public class KnifeGameMgr : GameMgrBase
                     {
                         Utility.Instance.QueryCouponInfo(resultData.gainResultList[i].couponId, (coupon) =>
                         {
-                            if (!GameMgr.Instance.couponDic.ContainsKey(resultData.gainResultList[0].couponId))
+                            if (!GameMgr.Instance.couponDic.ContainsKey(coupon.couponId))
                             {
-                                GameMgr.Instance.couponDic.Add(resultData.gainResultList[0].couponId, coupon);
+                                GameMgr.Instance.couponDic.Add(coupon.couponId, coupon);
                             }
                             resultText.text = coupon.couponName;
                         });

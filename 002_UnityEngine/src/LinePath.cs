@@ -16,6 +16,7 @@ public class LinePath : MonoBehaviour
     public UnityEngine.AI.NavMeshAgent duck;
 
     private bool isMoving;
+    private Coroutine m_ShowDuck;
 
     public Transform m_target;
     public Vector3 lineEndPoint;
@@ -51,6 +52,11 @@ public class LinePath : MonoBehaviour
     public void StopNavigation()
     {
         isMoving = false;
+        // An intro still running would show the line and guide again.
+        if (m_ShowDuck != null)
+        {
+            StopCoroutine(m_ShowDuck);
+        }
         //这里变回之前的状态
         if (m_target != null)
         {
@@ -74,8 +80,14 @@ public class LinePath : MonoBehaviour
         m_target = target;
         duck.gameObject.SetActive(false);
         m_Agent.SetDestination(m_target.position);
+        // A route already running ends here: arrival waits for the new intro.
+        isMoving = false;
+        if (m_ShowDuck != null)
+        {
+            StopCoroutine(m_ShowDuck);
+        }
         // The guide appears 2 units ahead of and 2 units below this object.
-        StartCoroutine(ShowDuck(transform.position+ transform.forward*2-transform.up*2));
+        m_ShowDuck = StartCoroutine(ShowDuck(transform.position+ transform.forward*2-transform.up*2));
     }
 
     /// <summary>

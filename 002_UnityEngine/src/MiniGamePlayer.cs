@@ -108,7 +108,7 @@ public class MiniGamePlayer : MonoBehaviour
                 }
                 else
                 {
-                    Debug.Log("领券失败：" + redPackage.couponId);
+                    Debug.Log("领券失败：" + couponId);
                 }
             });
         }

@@ -21,6 +21,7 @@ public class PathMgr : MonoBehaviour
 
     //是否正在移动
     private bool isMoving;
+    private Coroutine m_ShowDuck;
 
     public Transform m_target;
 
@@ -75,6 +76,11 @@ public class PathMgr : MonoBehaviour
         // a new destination.
         m_Agent.enabled = false;
         isMoving = false;
+        // An intro still running would show the guide again.
+        if (m_ShowDuck != null)
+        {
+            StopCoroutine(m_ShowDuck);
+        }
         if (m_target != null && m_target.transform.childCount > 0)
             m_target.GetChild(0).gameObject.SetActive(false);
         duck.gameObject.SetActive(false);
@@ -100,7 +106,7 @@ public class PathMgr : MonoBehaviour
         }
 
         navigationPath.gameObject.SetActive(true);
-        StartCoroutine(ShowDuck(transform.position));
+        m_ShowDuck = StartCoroutine(ShowDuck(transform.position));
     }
 
     /// <summary>

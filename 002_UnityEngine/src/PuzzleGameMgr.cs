@@ -172,9 +172,9 @@ public class PuzzleGameMgr : GameMgrBase
                         {
                             Utility.Instance.QueryCouponInfo(resultData.gainResultList[i].couponId, (coupon) =>
                             {
-                                if (!GameMgr.Instance.couponDic.ContainsKey(resultData.gainResultList[0].couponId))
+                                if (!GameMgr.Instance.couponDic.ContainsKey(coupon.couponId))
                                 {
-                                    GameMgr.Instance.couponDic.Add(resultData.gainResultList[0].couponId, coupon);
+                                    GameMgr.Instance.couponDic.Add(coupon.couponId, coupon);
                                 }
                                 resultText.text = coupon.couponName;
                             });

@@ -163,6 +163,7 @@ public class RedPackageGameMgr : GameMgrBase
     public override void Reset()
     {
         isBegin = false;
+        isRunning = false;
         gainCouponCount = 0;
         m_RedPackageGenerator.Reset();
         Vector2 newPos = m_MiniGamePlayer. GetComponent<RectTransform>().anchoredPosition;

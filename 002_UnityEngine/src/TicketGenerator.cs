@@ -107,9 +107,9 @@ public class TicketGenerator : PropControllerBase
                 }
 
             }
-            else
+            else if (!Input.GetMouseButton(0))
             {
-                // Lifting every touch clears the previous position.
+                // Lifting every touch, with no mouse drag going on, clears the previous position.
                 m_prevPos = Vector3.negativeInfinity;
             }
         }
@@ -160,7 +160,8 @@ public class TicketGenerator : PropControllerBase
             // 设置位置
             ticket.transform.position = point.position;
             ticket.transform.rotation = point.rotation;
-            ticket.gameObject.SetActive(true);
+            // A card is dealt only for a coupon that is known; otherwise its turn passes unseen.
+            ticket.gameObject.SetActive(couponIndex < tempList.Count && GameMgr.Instance.couponDic.ContainsKey(tempList[couponIndex]));
 
             ticket.sceneId = sceneId;
             ticket.ticketGenerator = this;
@@ -206,6 +207,7 @@ public class TicketGenerator : PropControllerBase
         if (ret == null)
         {
             ret = Instantiate(ticketPrefab, root);
+            ticketControllerList.Add(ret);
         }
 
         return ret;

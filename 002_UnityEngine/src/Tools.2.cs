@@ -11,7 +11,7 @@ using UnityEngine.UI;
 public class Tools : MonoBehaviour
 {
     public Dictionary<string, Texture2D> texDic = new Dictionary<string, Texture2D>();
-    string pathTexture = Application.persistentDataPath + "/";
+    string pathTexture;
     public static Tools Instance;
     
     public Dictionary<string, GameObject> propDic = new Dictionary<string, GameObject>();
@@ -23,6 +23,8 @@ public class Tools : MonoBehaviour
     void Awake()
     {
         Instance = this;
+        // Unity lets persistentDataPath be read from Awake on, not from a field initializer.
+        pathTexture = Application.persistentDataPath + "/";
 
     }
 
@@ -236,7 +238,11 @@ public class Tools : MonoBehaviour
         }
 
         // Map is hidden and all bundle assets freed before telling the native host to close Unity.
-        modleMapMgr.gameObject.SetActive(false);
+        // Before the map has loaded there is none to hide.
+        if (modleMapMgr != null)
+        {
+            modleMapMgr.gameObject.SetActive(false);
+        }
         AssetBundle.UnloadAllAssetBundles(true);
         Resources.UnloadUnusedAssets();
         GC.Collect();
@@ -431,6 +437,7 @@ public class Tools : MonoBehaviour
     /// <returns></returns>
     public IEnumerator PostUrl(string url, string postData, System.Action<string> action = null)
     {
+        string path = url;
         if (GameMgr.Instance.runAtWindow)
         {
             // The inspector's host is used only when running in the editor window; on device the host
@@ -461,9 +468,10 @@ public class Tools : MonoBehaviour
                 {
                     _ShowAndroidToastMessage(webRequest.error);
                 }
-                // Network errors retry immediately and without limit, showing a toast each time;
-                // the url already carries the host prefix, so a retry prefixes it a second time.
-                StartCoroutine(PostUrl(url, postData, action));
+                // Network errors retry a second later and without limit, showing a toast each time;
+                // the retry takes the path as given, since url already carries the host prefix.
+                yield return new WaitForSeconds(1);
+                StartCoroutine(PostUrl(path, postData, action));
             }
             else//否则返回获得的数据
             {
@@ -544,7 +552,7 @@ public class Tools : MonoBehaviour
     IEnumerator LoadNetWorkTexture(string url, RawImage rawImage, System.Action<RawImage, Texture2D> action = null)
     {
         // 创建UnityWebRequest对象
-        UnityWebRequest request = UnityWebRequestAssetBundle.GetAssetBundle(url);
+        using UnityWebRequest request = UnityWebRequestAssetBundle.GetAssetBundle(url);
         // 创建DownloadHandlerTexture
         DownloadHandlerTexture downloadHandlerTexture = new DownloadHandlerTexture(true);
         request.downloadHandler = downloadHandlerTexture;
@@ -593,8 +601,9 @@ public class Tools : MonoBehaviour
             else
             {
                 Debug.Log(request.error);
-                // Network failures retry with no limit or delay.
-                StartCoroutine(LoadNetWorkTexture(url, rawImage, action));
+                // Network failures retry a second later with no limit, and the caller waits.
+                yield return new WaitForSeconds(1);
+                yield return LoadNetWorkTexture(url, rawImage, action);
             }
         }
     }
@@ -613,7 +622,7 @@ public class Tools : MonoBehaviour
         }
 
         Debug.LogError(url);
-        UnityWebRequest request = UnityWebRequestAssetBundle.GetAssetBundle(url);
+        using UnityWebRequest request = UnityWebRequestAssetBundle.GetAssetBundle(url);
         yield return request.SendWebRequest();
         if (request.isDone)
         {
@@ -644,7 +653,9 @@ public class Tools : MonoBehaviour
             {
                 Debug.LogError("网络加载道具模型失败！");
                 //失败后继续加载
-                StartCoroutine(LoadPropModle(url, item, action));
+                // Waits a second first, so an offline device does not retry every frame.
+                yield return new WaitForSeconds(1);
+                yield return LoadPropModle(url, item, action);
             }
         }
     }
@@ -659,7 +670,7 @@ public class Tools : MonoBehaviour
         {
             yield break;
         }
-        UnityWebRequest request = UnityWebRequestAssetBundle.GetAssetBundle(url);
+        using UnityWebRequest request = UnityWebRequestAssetBundle.GetAssetBundle(url);
         yield return request.SendWebRequest();
         if (request.isDone)
         {
@@ -668,7 +679,7 @@ public class Tools : MonoBehaviour
                 AssetBundle ab = DownloadHandlerAssetBundle.GetContent(request);
                 if (ab == null)
                 {
-                    Debug.LogError("网络加载地图模型失败！" + modleMapMgr.name);
+                    Debug.LogError("网络加载地图模型失败！" + url);
                 }
                 else
                 {
@@ -692,6 +703,8 @@ public class Tools : MonoBehaviour
             {
                 Debug.LogError("网络加载地图模型失败！");
                 //失败后继续加载
+                // Waits a second first, so an offline device does not retry every frame.
+                yield return new WaitForSeconds(1);
                 StartCoroutine(LoadGround(url,action));
             }
         }

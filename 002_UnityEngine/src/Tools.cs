@@ -554,7 +554,7 @@ public static class GalneDexConfig
 	/// The store paths end with "storeId=", so the id is appended directly.
 	/// </summary>
 	public static string webStorePath_Test = "http://test.static.tripportal.example/AR/portal-ar-web/index.html#/ar/storeCard?storeId=";
-    public static string webStorePath_Pro = " https://static.tripportal.example/AR/portal-ar-web/index.html#/ar/storeCard?storeId=";
+    public static string webStorePath_Pro = "https://static.tripportal.example/AR/portal-ar-web/index.html#/ar/storeCard?storeId=";
 
     public static string webVideoPath_Test = "http://test.static.tripportal.example/AR/portal-ar-web/index.html#/ar/arGuide";
     public static string webVideoPath_Pro = "https://static.tripportal.example/AR/portal-ar-web/index.html#/ar/arGuide";

@@ -6,9 +6,9 @@ using UnityEngine;
 public class UIEnterTips : UITips
 {
     // Start is called before the first frame update
-    void Start()
+    public override void Start()
     {
-        
+        base.Start();
     }
 
     // Update is called once per frame

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -41,6 +42,8 @@ public class UINavigation : MonoBehaviour
         connentRoot = navigationPanel.transform.Find("Scroll View").gameObject.GetComponent<ScrollRect>().content;
         m_BtnBack = navigationPanel.transform.Find("BtnBack").GetComponent<Button>();
         btnStopNavigation = transform.Find("StopNavigationButton").GetComponent<Button>();
+        // The navigation button is UIMgr's, looked up before this Init runs.
+        m_BtnNavigation = UIMgr.Instance.m_BtnNavigation;
         m_BtnBack.onClick.AddListener(OnBtnBackClick);
         btnStopNavigation.onClick.AddListener(OnBtnStopNavigationClick);
     }
@@ -103,7 +106,6 @@ public class UINavigation : MonoBehaviour
     /// <param name="state"></param>
     public void SetBtnNavigationState(bool state)
     {
-        // m_BtnNavigation is never assigned in this class, so this needs it set elsewhere first.
         m_BtnNavigation.gameObject.SetActive(state);
     }
 
@@ -160,10 +162,9 @@ public class UINavigation : MonoBehaviour
         {
             return;
         }
-        // Content height grows one screen-height step per 12 categories, e.g. 13 categories give
-        // 13/12+1 = 2 steps of 0.3296146 of the screen height. Integer division counts categories,
-        // not targets.
-        Vector2 size = new Vector2(connentRoot.sizeDelta.x, 0.3296146f * Screen.height * (NavigationTargets.NavigationTargetsDict.Count / 12 + 1));
+        // Content height grows one screen-height step per 12 buttons, e.g. 13 targets give
+        // 13/12+1 = 2 steps of 0.3296146 of the screen height.
+        Vector2 size = new Vector2(connentRoot.sizeDelta.x, 0.3296146f * Screen.height * (NavigationTargets.NavigationTargetsDict.Values.Sum(targets => targets.Count) / 12 + 1));
         connentRoot.sizeDelta = size;
         //遍历所有导航场景中类型
         foreach (var typeCategory in NavigationTargets.NavigationTargetsDict)

@@ -109,7 +109,11 @@ public class UIStoreInfo : MonoBehaviour
 
     private void OnDestroy()
     {
-        m_btnShowDesc.onClick.RemoveListener(OnBtnShowDescClick);
+        // Before the first Init there is no button and no listener.
+        if (m_btnShowDesc != null)
+        {
+            m_btnShowDesc.onClick.RemoveListener(OnBtnShowDescClick);
+        }
     }
 
     void OnBtnShowDescClick()
@@ -182,6 +186,7 @@ public class UIStoreInfo : MonoBehaviour
 
         m_isMove = true;
         m_isShow = true;
+        m_showDesc = false;
         m_btnShowDesc.transform.GetChild(0).localScale = new Vector3(1f, 1f, 1f);
         // Collapsed-with-header height: 288 + 47 = 335, with the description closed.
         m_targetSize = new Vector2(m_rect.sizeDelta.x, (288f + 47f));
@@ -189,11 +194,12 @@ public class UIStoreInfo : MonoBehaviour
 
     public void Hide(StoreInfo _storeInfo, bool state = false, Action<StoreInfo> action = null)
     {
-        // Hide does nothing unless shown and still; in that case a passed callback is never run.
+        // Hide does nothing unless shown, and while moving it does nothing unless given a callback,
+        // which then takes over the move; a dropped callback is never run.
         if (!m_isShow)
             return;
 
-        if (m_isMove)
+        if (m_isMove && action == null)
             return;
 
         m_isMove = true;

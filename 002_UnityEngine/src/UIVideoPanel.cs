@@ -18,8 +18,7 @@ public class UIVideoPanel : MonoBehaviour
     [SerializeField]
     private Image m_stopImg;
     /// <summary>
-    /// Local flag, not read from the player, so a Play from SetVideoURL leaves it false and the
-    /// next tap calls Play again.
+    /// Local flag, not read from the player; SetVideoURL sets it with its Play.
     /// </summary>
     private bool m_isPlaying = false;
     private void Awake()
@@ -64,6 +63,7 @@ public class UIVideoPanel : MonoBehaviour
     {
         m_videoPlayer.url = value;
         m_videoPlayer.Play();
+        m_isPlaying = true;
     }
 
     void OnBtnExitClick()

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using SyneLio;
 using UnityEngine;
@@ -108,7 +109,8 @@ public class UnityARCameraManagerTestMock : MonoBehaviour, IVideoDecodeEventHand
         // Reapplied every frame, so any other change to the plane's rotation is overwritten.
         GameObject.Find("BackgroundPlane").transform.rotation = Quaternion.Euler(0,180,270);
         // One pose is consumed per Update, so playback speed follows the frame rate set in Start.
-        var frameTrackRlt = allFusionPoses[index];
+        // Past the last recorded pose the camera holds that pose.
+        var frameTrackRlt = allFusionPoses[Mathf.Min(index, allFusionPoses.Count - 1)];
 
         arContentCamera.transform.position = new Vector3(frameTrackRlt.m03, frameTrackRlt.m13, frameTrackRlt.m23);
         // The extra 90° roll is applied in the camera's local frame after the recorded rotation,
@@ -133,7 +135,7 @@ public class UnityARCameraManagerTestMock : MonoBehaviour, IVideoDecodeEventHand
     {
         List<Matrix4x4> allM = new List<Matrix4x4>();
         Matrix4x4 matrixFlip = Matrix4x4.TRS(Vector3.zero, Quaternion.identity, new Vector3(1, 1, -1));
-        StreamReader sr = new StreamReader(filePath);
+        using StreamReader sr = new StreamReader(filePath);
         string line;
         while ((line = sr.ReadLine()) != null)
         {
@@ -151,12 +153,12 @@ public class UnityARCameraManagerTestMock : MonoBehaviour, IVideoDecodeEventHand
                 // Fields 0 and 1 are skipped. Fields 2–10 are the rotation, row by row, and 11–13
                 // are the translation. Row 3 stays (0,0,0,1) from identity.
                 currentM.SetRow(0, new Vector4(
-                    float.Parse(allNumber[2]), float.Parse(allNumber[3]), float.Parse(allNumber[4]),
-                    float.Parse(allNumber[11])));
-                currentM.SetRow(1, new Vector4(float.Parse(allNumber[5]), float.Parse(allNumber[6]),
-                    float.Parse(allNumber[7]), float.Parse(allNumber[12])));
-                currentM.SetRow(2, new Vector4(float.Parse(allNumber[8]), float.Parse(allNumber[9]),
-                    float.Parse(allNumber[10]), float.Parse(allNumber[13])));
+                    float.Parse(allNumber[2], CultureInfo.InvariantCulture), float.Parse(allNumber[3], CultureInfo.InvariantCulture), float.Parse(allNumber[4], CultureInfo.InvariantCulture),
+                    float.Parse(allNumber[11], CultureInfo.InvariantCulture)));
+                currentM.SetRow(1, new Vector4(float.Parse(allNumber[5], CultureInfo.InvariantCulture), float.Parse(allNumber[6], CultureInfo.InvariantCulture),
+                    float.Parse(allNumber[7], CultureInfo.InvariantCulture), float.Parse(allNumber[12], CultureInfo.InvariantCulture)));
+                currentM.SetRow(2, new Vector4(float.Parse(allNumber[8], CultureInfo.InvariantCulture), float.Parse(allNumber[9], CultureInfo.InvariantCulture),
+                    float.Parse(allNumber[10], CultureInfo.InvariantCulture), float.Parse(allNumber[13], CultureInfo.InvariantCulture)));
 
                 // Conjugating by the z-flip negates every element whose row or column, but not
                 // both, is 2. This converts the pose between right- and left-handed frames, so a
@@ -173,14 +175,14 @@ public class UnityARCameraManagerTestMock : MonoBehaviour, IVideoDecodeEventHand
     {
         List<Matrix4x4> allM = new List<Matrix4x4>();
         Matrix4x4 matrixFlip = Matrix4x4.TRS(Vector3.zero, Quaternion.identity, new Vector3(1, -1, 1));
-        StreamReader sr = new StreamReader(filePath);
+        using StreamReader sr = new StreamReader(filePath);
         string line;
         while ((line = sr.ReadLine()) != null)
         {
             string[] allNumber = line.Split(' ');
-            // A line starting with "0 0" means no pose. It still takes a slot as identity, so
-            // indices stay aligned with lines.
-            if (allNumber[0].Equals("0")&&allNumber[1].Equals("0"))
+            // A line starting with "0 0", or too short to hold a pose, means no pose. It still
+            // takes a slot as identity, so indices stay aligned with lines.
+            if (allNumber.Length < 12 || allNumber[0].Equals("0")&&allNumber[1].Equals("0"))
             {
                 allM.Add(Matrix4x4.identity);
             }
@@ -190,12 +192,12 @@ public class UnityARCameraManagerTestMock : MonoBehaviour, IVideoDecodeEventHand
 
                 // In this format the rotation is fields 0–8 and the translation is fields 9–11.
                 currentM.SetRow(0, new Vector4(
-                    float.Parse(allNumber[0]), float.Parse(allNumber[1]), float.Parse(allNumber[2]),
-                    float.Parse(allNumber[9])));
-                currentM.SetRow(1, new Vector4(float.Parse(allNumber[3]), float.Parse(allNumber[4]),
-                    float.Parse(allNumber[5]), float.Parse(allNumber[10])));
-                currentM.SetRow(2, new Vector4(float.Parse(allNumber[6]), float.Parse(allNumber[7]),
-                    float.Parse(allNumber[8]), float.Parse(allNumber[11])));
+                    float.Parse(allNumber[0], CultureInfo.InvariantCulture), float.Parse(allNumber[1], CultureInfo.InvariantCulture), float.Parse(allNumber[2], CultureInfo.InvariantCulture),
+                    float.Parse(allNumber[9], CultureInfo.InvariantCulture)));
+                currentM.SetRow(1, new Vector4(float.Parse(allNumber[3], CultureInfo.InvariantCulture), float.Parse(allNumber[4], CultureInfo.InvariantCulture),
+                    float.Parse(allNumber[5], CultureInfo.InvariantCulture), float.Parse(allNumber[10], CultureInfo.InvariantCulture)));
+                currentM.SetRow(2, new Vector4(float.Parse(allNumber[6], CultureInfo.InvariantCulture), float.Parse(allNumber[7], CultureInfo.InvariantCulture),
+                    float.Parse(allNumber[8], CultureInfo.InvariantCulture), float.Parse(allNumber[11], CultureInfo.InvariantCulture)));
 
                 // Same conjugation with a y-flip: elements with exactly one index equal to 1
                 // change sign, so translation y of 0.8 becomes -0.8.

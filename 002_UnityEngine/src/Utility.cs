@@ -202,9 +202,15 @@ public class Utility : MonoBehaviour
         {
             Destroy(doTween);
         }
-        modleMapMgr.gameObject.SetActive(false);
+        // Before the map has loaded there is none to hide.
+        if (modleMapMgr != null)
+        {
+            modleMapMgr.gameObject.SetActive(false);
+        }
         //隐藏当前环境
         AssetBundle.UnloadAllAssetBundles(true);
+        // The cached prefabs were destroyed with their bundles, so they are loaded anew.
+        modleDic.Clear();
         Resources.UnloadUnusedAssets();
         GC.Collect();
         GC.WaitForPendingFinalizers();
@@ -291,8 +297,8 @@ public class Utility : MonoBehaviour
         {
             ResultBaseDTO<Coupon> result = JsonUtility.FromJson<ResultBaseDTO<Coupon>>(responseJson);
             Debug.LogError("查询优惠券信息" + responseJson);
-            // Add throws if the same couponId is queried twice, and the callback is then skipped.
-            GameMgr.Instance.couponDic.Add(result.resultData.couponId, result.resultData);
+            // A coupon queried again replaces its entry.
+            GameMgr.Instance.couponDic[result.resultData.couponId] = result.resultData;
             if (action != null)
             {
                 action(result.resultData);
@@ -502,7 +508,7 @@ public class Utility : MonoBehaviour
         //获取纹理名字
         string texName = GetNameByUrl(url);
         //创建下载工具
-        UnityWebRequest request = UnityWebRequestAssetBundle.GetAssetBundle(url);
+        using UnityWebRequest request = UnityWebRequestAssetBundle.GetAssetBundle(url);
         DownloadHandlerTexture downloadHandlerTexture = new DownloadHandlerTexture(true);
         request.downloadHandler = downloadHandlerTexture;
 
@@ -517,8 +523,8 @@ public class Utility : MonoBehaviour
 
                 //通过encode方法将图片转换成字节
                 byte[] bytes = null;
-                // Only .png and .jpg are re-encoded. Any other extension leaves bytes null when
-                // written.
+                // Only .png and .jpg are re-encoded and cached. Any other extension leaves bytes
+                // null and nothing is written.
                 if (url.EndsWith(".png"))
                 {
                     bytes = tex.EncodeToPNG();
@@ -537,7 +543,10 @@ public class Utility : MonoBehaviour
                 //将这个图片保存在本地
                 string path = localPath + texName;
                 Debug.Log("---------" + path);
-                File.WriteAllBytes(path, bytes);
+                if (bytes != null)
+                {
+                    File.WriteAllBytes(path, bytes);
+                }
 
                 Debug.LogError("网络图片加载成功:" + url);
                 if (!texDic.ContainsKey(url))
@@ -553,7 +562,8 @@ public class Utility : MonoBehaviour
             else
             {
                 Debug.Log(request.error);
-                // Retries with no limit or delay while the network error persists.
+                // Retries a second later, with no limit, while the network error persists.
+                yield return new WaitForSeconds(1);
                 yield return LoadNetWorkTexture(url, rawImage, action);
             }
         }
@@ -628,7 +638,7 @@ public class Utility : MonoBehaviour
         }
 
         Debug.LogError(url);
-        UnityWebRequest request = UnityWebRequest.Get(url);
+        using UnityWebRequest request = UnityWebRequest.Get(url);
         yield return request.SendWebRequest();
 
         if (request.isDone)
@@ -664,9 +674,9 @@ public class Utility : MonoBehaviour
             else
             {
                 Debug.LogError("网络加载道具模型失败！");
-                // Retries in a new coroutine with no limit, so the caller's yield finishes before
-                // the retry does.
-                StartCoroutine(LoadNetWorkProp(url, item, action));
+                // Retries a second later with no limit; the caller's yield waits for the retry.
+                yield return new WaitForSeconds(1);
+                yield return LoadNetWorkProp(url, item, action);
             }
         }
     }
@@ -696,8 +706,7 @@ public class Utility : MonoBehaviour
         if (modleDic.ContainsKey(url))
         {
             GameObject tGroundObj = Instantiate(modleDic[url]);
-            // Maps from cache are turned 180° about Z, while freshly downloaded ones use identity
-            // rotation.
+            // Maps are turned 180° about Z, from cache as when freshly downloaded.
             tGroundObj.transform.rotation = Quaternion.Euler(0, 0, 180);
             // modleMapMgr always points to the most recently created map. Older map instances are
             // not removed here.
@@ -745,7 +754,7 @@ public class Utility : MonoBehaviour
             Directory.Delete(localPath + url.GetHashCode());
         }
 
-        UnityWebRequest request = UnityWebRequest.Get(url);
+        using UnityWebRequest request = UnityWebRequest.Get(url);
         yield return request.SendWebRequest();
 
         if (request.isDone)
@@ -760,7 +769,7 @@ public class Utility : MonoBehaviour
                 GameObject tObj = prop.LoadAssetAsync<GameObject>("Ground").asset as GameObject;
                 GameObject tGroundObj = Instantiate(tObj);
 
-                tGroundObj.transform.rotation = Quaternion.Euler(0, 0, 0);
+                tGroundObj.transform.rotation = Quaternion.Euler(0, 0, 180);
                 modleMapMgr = tGroundObj.AddComponent<ModleMapMgr>();
                 modleMapMgr.Init();
 
@@ -785,7 +794,9 @@ public class Utility : MonoBehaviour
             else
             {
                 Debug.LogError("网络加载地图模型失败！");
-                // Retries through LoadGround, which picks the cache if the file appeared.
+                // Retries a second later through LoadGround, which picks the cache if the file
+                // appeared.
+                yield return new WaitForSeconds(1);
                 yield return LoadGround(url, action);
             }
         }

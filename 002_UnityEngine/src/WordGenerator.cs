@@ -33,7 +33,7 @@ public class WordGenerator : MonoBehaviour
         m_CreatWordRoutine = StartCoroutine(CreatWord());
     }
     /// <summary>
-    /// Hides every child, template included; hidden words are not put back into wordPool.
+    /// Hides every child, template included; the words stay in wordPool for the next time.
     /// </summary>
     private void OnDisable()
     {
@@ -51,13 +51,15 @@ public class WordGenerator : MonoBehaviour
 
     IEnumerator CreatWord()
     {
-        // Runs until disabled; with an empty str this loop never yields and freezes the frame.
+        // Runs until disabled; with an empty str it waits a frame each round.
         while (true)
         {
             for (int i = 0; i < str.Length; i++)
             {
                 Text txt;
-                if (wordPool.Count > 0)
+                // Once a round's worth of words is made, the oldest is reused, so no more are made
+                // than str holds.
+                if (wordPool.Count >= str.Length)
                 {
                     txt = wordPool[0];
                     wordPool.RemoveAt(0);
@@ -104,12 +106,13 @@ public class WordGenerator : MonoBehaviour
                 startRtf.sizeDelta = new Vector2(str[i].Length * txt.fontSize, startRtf.sizeDelta.y);
 
                 txt.gameObject.SetActive(true);
+                wordPool.Add(txt);
 
                 // Delay of 0.2-0.5 s between words.
                 float time = Random.Range(0.2f, 0.5f);
                 yield return new WaitForSeconds(time);
             }
-
+            yield return null;
 
         }
 

@@ -135,6 +135,8 @@ namespace UnityEngine
 
         public static void PressKey(KeyCode key) { held.Add(key); down.Add(key); }
         public static void SetTouches(params Touch[] t) { touchList = t ?? new Touch[0]; }
+        public static void PressMouse(int button) { mouseHeld[button] = mouseDown[button] = true; }
+        public static void ReleaseMouse(int button) { mouseHeld[button] = false; }
 
         internal static void EndFrame() { down.Clear(); Array.Clear(mouseDown, 0, 3); }
         internal static void ResetState() { held.Clear(); down.Clear(); Array.Clear(mouseHeld, 0, 3); Array.Clear(mouseDown, 0, 3); touchList = new Touch[0]; mousePosition = Vector3.zero; }

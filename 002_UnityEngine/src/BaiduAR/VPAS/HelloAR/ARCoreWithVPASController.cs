@@ -316,12 +316,17 @@ namespace BaiduAR.VPAS.HelloAR
         private void RefreshBtn()
         {
             // The label names the action the next click performs.
-            ModelBtnText.text = ARContentDefault.activeInHierarchy ? "Hide" : "Show";
+            ModelBtnText.text = ARContentDefault != null && ARContentDefault.activeInHierarchy ? "Hide" : "Show";
         }
 
         private void RefreshText()
         {
             LocTimesText.text = string.Format("locate success times: {0}", locTimes.ToString());
+        }
+
+        private void OnDestroy()
+        {
+            Application.logMessageReceived -= ShowLog;
         }
 
         private void ShowLog(string condition, string stackTrace, LogType type)

@@ -170,6 +170,8 @@ namespace BaiduAR.VPAS.HelloAR
         // Update is called once per frame, Matrix Scaling Focoused on
         public void Update()
         {
+            // The back button is checked whatever the tracking state.
+            UpdateApplicationLifecycle();
             ARTrackable.TrackingState state = ARFrame.GetTrackingState();
             // No pose or frame is sent while device tracking is not in TRACKING state, so the last
             // pose array stays unchanged.
@@ -178,7 +180,6 @@ namespace BaiduAR.VPAS.HelloAR
                 return;
             }
 
-            UpdateApplicationLifecycle();
 
             Matrix4x4 mat = Matrix4x4.TRS(ARFrame.GetPose().position, ARFrame.GetPose().rotation, Vector3.one);
             // Multiplying by the Z-flip on both sides turns the left-handed Unity pose into the
@@ -211,11 +212,11 @@ namespace BaiduAR.VPAS.HelloAR
             delta_y = glMat.m13 - last_y;
             delta_z = glMat.m23 - last_z;
 
-            // The translation sent is the current position plus the scaled frame motion. For
-            // example, x 2.0, last x 1.9 and scale 1.2 give 2.0 + 0.1 × 1.2 = 2.12.
-            mCurrentVIOPoseArray[9] = glMat.m03 + delta_x * scale_factor; 
-            mCurrentVIOPoseArray[10] = glMat.m13 + delta_y * scale_factor;
-            mCurrentVIOPoseArray[11] = glMat.m23 + delta_z * scale_factor;    
+            // The translation sent is the last position plus the scaled frame motion. For
+            // example, x 2.0, last x 1.9 and scale 1.2 give 1.9 + 0.1 × 1.2 = 2.02.
+            mCurrentVIOPoseArray[9] = last_x + delta_x * scale_factor; 
+            mCurrentVIOPoseArray[10] = last_y + delta_y * scale_factor;
+            mCurrentVIOPoseArray[11] = last_z + delta_z * scale_factor;    
 
             // These are stored after the array is filled, so the next frame's delta is measured
             // from this frame's unscaled position.

@@ -113,6 +113,9 @@ namespace BaiduAR.VPAS.HelloAR
         private void OnDestroy()
         {
             ARSingleton<VPASControllerInterface>.Instance.ResetVPAS();
+            // The SDK only borrowed the image buffer; it is released with this controller.
+            Marshal.FreeHGlobal(yPlane);
+            yPlane = IntPtr.Zero;
         }
 
         /// <summary>
@@ -235,7 +238,7 @@ namespace BaiduAR.VPAS.HelloAR
         {
             if (ModelBtnText != null)
             {
-                ModelBtnText.text = ARContentDefault.activeInHierarchy ? "Hide" : "Show";
+                ModelBtnText.text = ARContentDefault != null && ARContentDefault.activeInHierarchy ? "Hide" : "Show";
             }
         }
 

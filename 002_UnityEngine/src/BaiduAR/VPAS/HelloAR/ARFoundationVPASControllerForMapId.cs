@@ -115,6 +115,9 @@ namespace BaiduAR.VPAS.HelloAR
         void OnDestroy()
         {
             VPASControllerInterface.Instance.ResetVPAS();
+            // The SDK only borrowed the image buffer; it is released with this controller.
+            System.Runtime.InteropServices.Marshal.FreeHGlobal(yPlane);
+            yPlane = IntPtr.Zero;
         }
 
         /// <summary>
@@ -166,11 +169,11 @@ namespace BaiduAR.VPAS.HelloAR
              delta_z = matrix.m23 - last_z;
 
 
-             // Sends the translation plus the scaled frame delta, e.g. m03 = 10, last_x = 9, rate
-             // 1.2 gives 10 + 1 * 1.2 = 11.2.
-             mWorld2CameraArray[9] = matrix.m03 + delta_x * rate;
-             mWorld2CameraArray[10] = matrix.m13 + delta_y * rate;
-             mWorld2CameraArray[11] = matrix.m23 + delta_z * rate;
+             // Sends the last translation plus the scaled frame delta, e.g. m03 = 10, last_x = 9,
+             // rate 1.2 gives 9 + 1 * 1.2 = 10.2.
+             mWorld2CameraArray[9] = last_x + delta_x * rate;
+             mWorld2CameraArray[10] = last_y + delta_y * rate;
+             mWorld2CameraArray[11] = last_z + delta_z * rate;
 
 
              // Must be stored after the deltas are computed, or the next frame's delta would be
