@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -26,10 +28,10 @@ public class BuildTests : SceneTest
             "0 1 1.5 2 3 4 5 6 7 8 9 10 11 12",
         });
         // The file's dot decimals read the same on a device whose locale writes a comma.
-        var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
-        System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        var culture = Thread.CurrentThread.CurrentCulture;
+        Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
         var poses = GlobalDataBundles.ReadPoseInFile(path);
-        System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+        Thread.CurrentThread.CurrentCulture = culture;
         Assert.Equal(2, poses.Count);
         Assert.Equal(Matrix4x4.identity, poses[0]);
         Assert.Equal(new Vector4(1.5f, 2, 3, 10), poses[1].GetRow(0));

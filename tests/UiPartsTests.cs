@@ -1,3 +1,6 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -137,13 +140,13 @@ public class UiPartsTests : GameTest
         Assert.Equal(2, Logged("后台接口访问出错http://127.0.0.1:1/ar/queryStoreId--"));
     }
 
-    readonly System.Collections.Generic.List<string> logged = new System.Collections.Generic.List<string>();
+    readonly List<string> logged = new List<string>();
 
     public UiPartsTests() { Application.logMessageReceived += (line, trace, type) => logged.Add(line); }
 
     int Logged(string start) => logged.Count(l => l.StartsWith(start));
 
-    static System.Collections.IEnumerator Then(System.Collections.IEnumerator first, System.Action then)
+    static IEnumerator Then(IEnumerator first, Action then)
     {
         yield return first;
         then();
